@@ -1,0 +1,11 @@
+using System.Text.Json.Serialization;
+
+namespace RemoteSerialization;
+
+/// <summary>One release, with the feed's snake_case field names.</summary>
+internal sealed record ReleaseInfo2(
+    [property: JsonPropertyName("known")] bool Known,
+    [property: JsonPropertyName("version")] string Version,
+    [property: JsonPropertyName("released_at")] DateTimeOffset ReleasedAt,
+    [property: JsonPropertyName("download_url")] string DownloadUrl,
+    [property: JsonPropertyName("notes")] string Notes);

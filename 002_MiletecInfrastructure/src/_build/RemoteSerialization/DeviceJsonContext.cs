@@ -1,0 +1,10 @@
+namespace RemoteSerialization;
+
+using Miletec.Infrastructure.Interop;
+using System.Text.Json.Serialization;
+
+[JsonSerializable(typeof(NativeCaptureDevices.CaptureDeviceRecord), TypeInfoPropertyName = "Listed")]
+[JsonSerializable(typeof(NativeCaptureDevices.CaptureDeviceRecord[]), TypeInfoPropertyName = "ListedArray")]
+internal sealed partial class DeviceJsonContext : JsonSerializerContext
+{
+}

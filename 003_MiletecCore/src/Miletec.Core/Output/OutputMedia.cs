@@ -1,0 +1,3 @@
+namespace Miletec.Core.Output;
+
+public sealed record OutputMedia(string Path, bool Video, string Fit);

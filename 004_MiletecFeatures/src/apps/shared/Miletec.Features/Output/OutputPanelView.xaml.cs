@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace Miletec.Features.Shared.Output;
+
+public partial class OutputPanelView : UserControl
+{
+    public OutputPanelView() => InitializeComponent();
+}
