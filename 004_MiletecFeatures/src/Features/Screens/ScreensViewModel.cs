@@ -202,7 +202,7 @@ public sealed partial class ScreensViewModel : ObservableObject
             var name = _dialogs.RequestText(
                 title: Text.Get("Screens_Add"),
                 label: Text.Get("Screens_NameLabel"),
-                confirmLabel: Text.Get("Screens_Add"),
+                saveLabel: Text.Get("Screens_Add"),
                 initialValue: null,
                 maxLength: 60);
             if (name is null)

@@ -19,7 +19,7 @@ public static class HomeWords
     /// <summary>The greeting for the moment of <paramref name="local" />.</summary>
     public static string Greeting(DateTimeOffset local) => HomeMoment.PartOf(local) switch
     {
-        DayPart.Night => Text.Get("Home_Welcome"),
+        DayPart.SmallHours => Text.Get("Home_Welcome"),
         DayPart.Morning => Text.Get("Home_Morning"),
         DayPart.Afternoon => Text.Get("Home_Afternoon"),
         _ => Text.Get("Home_Evening"),

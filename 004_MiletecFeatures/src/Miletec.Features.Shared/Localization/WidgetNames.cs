@@ -14,8 +14,8 @@ public static class WidgetNames
         WidgetKind.NextSlide => Text.Get("Widget_NextSlide"),
         WidgetKind.TwoLineLyrics => Text.Get("Widget_TwoLineLyrics"),
         WidgetKind.CurrentTime => Text.Get("Widget_CurrentTime"),
-        WidgetKind.Countdown => Text.Get("Widget_Countdown"),
-        WidgetKind.StageNotes => Text.Get("Stage_Title"),
+        WidgetKind.CountdownTimer => Text.Get("Widget_Countdown"),
+        WidgetKind.AlertMessage => Text.Get("Stage_Title"),
         WidgetKind.Camera => Text.Get("Widget_Camera"),
         WidgetKind.NdiOutput => Text.Get("Widget_NdiOutput"),
         WidgetKind.CurrentVerse => Text.Get("Widget_CurrentVerse"),
@@ -35,7 +35,7 @@ public static class WidgetNames
         WidgetKind.NextSlide => Text.Get("Widget_SampleNextSlide"),
         WidgetKind.TwoLineLyrics => Lines(
             Text.Get("Widget_SampleLyric1"), Text.Get("Widget_SampleLyric2")),
-        WidgetKind.StageNotes => Text.Get("Widget_SampleNote"),
+        WidgetKind.AlertMessage => Text.Get("Widget_SampleNote"),
         WidgetKind.Camera => Name(kind),
         WidgetKind.Media => Name(kind),
         WidgetKind.CurrentVerse => Lines(

@@ -15,7 +15,7 @@ namespace Miletec.Features.Shared.Output;
 /// </summary>
 public sealed partial class StageNotesViewModel : ObservableObject
 {
-    private const WidgetKind DrawnBy = WidgetKind.StageNotes;
+    private const WidgetKind DrawnBy = WidgetKind.AlertMessage;
 
     private readonly IStageNotes _notes;
     private readonly IOutputController _output;

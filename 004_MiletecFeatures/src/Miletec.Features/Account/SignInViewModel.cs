@@ -124,7 +124,7 @@ public sealed partial class SignInViewModel(
         Detail = outcome.HasDetail ? AccountWords.Fault(outcome.Fault) : null;
         DetailCode = outcome.HasDetail ? ConnectionFaults.Code(outcome.Fault) : null;
 
-        if (outcome.Error == AuthError.OverLimit)
+        if (outcome.Error == AuthError.DeviceLimitReached)
         {
             AtDeviceLimit = true;
             Show(outcome.Devices, canRelease: false);
@@ -226,7 +226,7 @@ public sealed partial class SignInViewModel(
             Detail = outcome.HasDetail ? AccountWords.Fault(outcome.Fault) : null;
             DetailCode = outcome.HasDetail ? ConnectionFaults.Code(outcome.Fault) : null;
 
-            if (outcome.Error == AuthError.OverLimit)
+            if (outcome.Error == AuthError.DeviceLimitReached)
             {
                 AtDeviceLimit = true;
                 _refused = outcome.Session;

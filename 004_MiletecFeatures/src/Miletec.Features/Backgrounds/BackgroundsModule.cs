@@ -28,7 +28,7 @@ public sealed class BackgroundsModule : IFeatureModule
             OverlayKey,
             Text.Get("Nav_Backgrounds"),
             order: 10,
-            view: () => provider.GetRequiredService<BackgroundsViewModel>(),
-            iconGlyph: "\uE91B"));
+            createViewModel: () => provider.GetRequiredService<BackgroundsViewModel>(),
+            glyph: "\uE91B"));
     }
 }

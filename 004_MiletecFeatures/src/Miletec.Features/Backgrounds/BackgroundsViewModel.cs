@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Globalization;
+using System.IO;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -146,7 +147,7 @@ public sealed partial class BackgroundsViewModel : ObservableObject
         {
             var name =
                 _dialogs.RequestText(Text.Get("Common_NewCategory"), Text.Get("Common_CategoryName"),
-                    Text.Get("Common_Create"), maximumLength: 60);
+                    Text.Get("Common_Create"), maxLength: 60);
             if (name is null) return;
 
             var created = await _repository.CreateCategoryAsync(name, cancellationToken).ConfigureAwait(true);

@@ -27,7 +27,7 @@ public sealed class BibleModule : IFeatureModule
             Text.Get("Nav_Bible"),
             20,
             () => provider.GetRequiredService<BibleViewModel>(),
-            outputSource: false,
-            icon: "\uE736"));
+            isDefault: false,
+            glyph: "\uE736"));
     }
 }

@@ -25,7 +25,7 @@ public sealed class ScreensModule : IFeatureModule
             key: SectionKey,
             title: Text.Get("Nav_Screens"),
             order: 40,
-            viewModelFactory: () => provider.GetRequiredService<ScreensViewModel>(),
+            createViewModel: () => provider.GetRequiredService<ScreensViewModel>(),
             false,
             "\uE7F4"));
     }

@@ -295,6 +295,8 @@ public sealed partial class SongsViewModel : ObservableObject
 
     private string? SelectedSongTitle => Library.SelectedSong?.Title ?? Playlists.SelectedSong?.Title;
 
+    private bool HasSelectedSong() => SelectedSongId is not null;
+
     private void OnLibrarySelectionChanged(object? sender, SongListItem? selected)
     {
         // 전체 목록 쪽 선택은 명단의 선택을 치우고, 그 반대도 마찬가지다 — 한 번에 하나의 곡만 잡힌다.

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.IO;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
@@ -388,11 +389,11 @@ public sealed partial class MediaLibraryViewModel : ObservableObject, IDisposabl
         try
         {
             // Pictures decode straight here, downsampled so a gallery costs little; videos ask the poster store.
-            foreach (var item in Items.Where(i => i.Kind == MediaKind.Picture && !i.IsMissing).ToList())
+            foreach (var item in Items.Where(i => i.Kind == MediaKind.Image && !i.IsMissing).ToList())
             {
                 if (token.IsCancellationRequested) return;
                 var image = await Miletec.Features.Shared.Media.PictureDecoder
-                    .DecodeAsync(item.StoredPath, 320, 320).ConfigureAwait(true);
+                    .DecodeAsync(item.StoredPath, 320, 320, MediaLibraryRules.MaxImageSide, MediaLibraryRules.MaxImagePixels).ConfigureAwait(true);
                 if (!token.IsCancellationRequested) item.Poster = image;
             }
 

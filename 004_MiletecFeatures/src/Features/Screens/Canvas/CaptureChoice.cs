@@ -8,7 +8,7 @@ public sealed record CaptureChoice(string Id, string Name)
     public static CaptureChoice None(CaptureKind kind) =>
         new(
             string.Empty,
-            kind == CaptureKind.Camera ? Text.Get("Camera_None") : Text.Get("Camera_NoSound")
+            kind == CaptureKind.Video ? Text.Get("Camera_None") : Text.Get("Camera_NoSound")
         );
 
     public static CaptureChoice Missing(string id) => new(id, Text.Get("Camera_Missing"));

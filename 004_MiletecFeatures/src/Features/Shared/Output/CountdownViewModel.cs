@@ -58,7 +58,7 @@ public sealed partial class CountdownViewModel : ObservableObject
 
     public bool CanToggle => _countdown.State.IsRunning || _countdown.State.CanStart;
 
-    public bool CanReset => _countdown.State.Status != CountdownStatus.Idle;
+    public bool CanReset => _countdown.State.Status != CountdownStatus.Cleared;
 
     [RelayCommand]
     private void Adjust(int minutes) => _countdown.Adjust(TimeSpan.FromMinutes(minutes));

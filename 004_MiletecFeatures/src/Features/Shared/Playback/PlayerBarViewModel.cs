@@ -82,7 +82,7 @@ public sealed partial class PlayerBarViewModel : ObservableObject
                 _ when IsSilentInRoom => Text.Get("Player_NotHeard"),
                 (_, PlaybackState.Opening) => Text.Get("Player_Loading"),
                 (_, PlaybackState.Ended) => Text.Get("Player_Ended"),
-                (MediaKind.Picture, _) => Text.Get("Player_Picture"),
+                (MediaKind.Image, _) => Text.Get("Player_Picture"),
                 (MediaKind.Video, _) => Text.Get("Player_Video"),
                 _ => Text.Get("Player_Sound")
             };

@@ -82,7 +82,7 @@ public sealed partial class MediaCategoriesViewModel : ObservableObject
         SelectionChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    public async Task LoadAsync(CancellationToken cancellationToken)
+    public async Task LoadAsync(CancellationToken cancellationToken = default)
     {
         try
         {

@@ -160,7 +160,7 @@ public sealed partial class CanvasWidgetViewModel : ObservableObject
     private bool _cameraAudio;
 
     [ObservableProperty]
-    private BackgroundFit _cameraFit = BackgroundFit.Cover;
+    private BackgroundFit _cameraFit = BackgroundFit.Crop;
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(CameraStateLabel))]
@@ -258,7 +258,7 @@ public sealed partial class CanvasWidgetViewModel : ObservableObject
     public WidgetKind Kind { get; }
     public string DisplayName { get; }
     public string AutomationId => $"canvas-{Kind}";
-    public bool SupportsBackground => Kind is WidgetKind.Text or WidgetKind.Curator or WidgetKind.Image;
+    public bool SupportsBackground => WidgetCatalog.IsDrawn(Kind);
     public int MinLines => WidgetCatalog.MinLines(Kind);
 
     /// <summary>
@@ -279,7 +279,7 @@ public sealed partial class CanvasWidgetViewModel : ObservableObject
     /// </summary>
     public bool IsDrawn => WidgetCatalog.IsDrawn(Kind);
 
-    public bool IsNdiOutput => Kind == WidgetKind.Ndi;
+    public bool IsNdiOutput => Kind == WidgetKind.NdiOutput;
     public bool IsMedia => WidgetCatalog.IsMedia(Kind);
 
     /// <summary>A camera — a window on a video device, an audio device, or both.</summary>

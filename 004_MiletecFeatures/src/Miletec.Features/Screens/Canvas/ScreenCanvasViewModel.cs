@@ -320,7 +320,7 @@ public sealed partial class ScreenCanvasViewModel : ObservableObject
         ScreenWidget widget = reread.FirstOrDefault(item => item.Id == added.Value)
             ?? new ScreenWidget(
                 added.Value, screen.Id, kind, bounds, WidgetStyle.Default, false,
-                BackgroundFit.Fill, NdiQuality.Smooth, true, false, string.Empty, string.Empty,
+                BackgroundFit.Fill, NdiQuality.Auto, true, false, string.Empty, string.Empty,
                 true, false, BackgroundFit.Fill, true, true);
 
         CanvasWidgetViewModel placedWidget = Track(new CanvasWidgetViewModel(widget, screen.CanvasWidth, screen.CanvasHeight));
@@ -912,7 +912,7 @@ public sealed partial class ScreenCanvasViewModel : ObservableObject
         string now = ClockText.For(_clock.UtcNow);
         foreach (CanvasWidgetViewModel widget in Widgets)
         {
-            if (widget.Kind == WidgetKind.Clock)
+            if (widget.Kind == WidgetKind.CurrentTime)
             {
                 widget.PreviewText = now;
             }

@@ -46,7 +46,7 @@ public static class WidgetSettingsOptions
     /// </summary>
     public static IReadOnlyList<SettingOption<TextCapitalization>> Capitalizations { get; } =
     [
-        new(Text.Get("Caps_AsWritten"), TextCapitalization.AsWritten),
+        new(Text.Get("Caps_AsWritten"), TextCapitalization.None),
         new(Text.Get("Caps_Upper"), TextCapitalization.Upper),
         new(Text.Get("Caps_Lower"), TextCapitalization.Lower),
         new(Text.Get("Caps_Title"), TextCapitalization.Title),
@@ -57,7 +57,7 @@ public static class WidgetSettingsOptions
     /// </summary>
     public static IReadOnlyList<SettingOption<BackgroundFit>> BackgroundFits { get; } =
     [
-        new(Text.Get("Fit_Fill"), BackgroundFit.Stretch),
+        new(Text.Get("Fit_Fill"), BackgroundFit.Fill),
         new(Text.Get("Fit_Fit"), BackgroundFit.Fit),
         new(Text.Get("Fit_Crop"), BackgroundFit.Crop),
     ];
@@ -79,7 +79,7 @@ public static class WidgetSettingsOptions
     public static IReadOnlyList<SettingOption<WidgetTextAlignment>> Alignments { get; } =
     [
         new(Text.Get("Align_Left"), WidgetTextAlignment.Left),
-        new(Text.Get("Align_Centre"), WidgetTextAlignment.Centre),
+        new(Text.Get("Align_Centre"), WidgetTextAlignment.Center),
         new(Text.Get("Align_Right"), WidgetTextAlignment.Right),
         new(Text.Get("Align_Justify"), WidgetTextAlignment.Justify),
     ];

@@ -9,5 +9,5 @@ namespace Miletec.Features.Settings.Account;
 public interface ISettingsDialogs
 {
     /// <summary>The absolute path of an image chosen for <paramref name="asset"/>, or <c>null</c> if cancelled.</summary>
-    string RequestImage(BrandAsset asset);
+    string? RequestImage(BrandAsset asset);
 }

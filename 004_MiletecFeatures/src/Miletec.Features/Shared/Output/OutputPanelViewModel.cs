@@ -147,7 +147,7 @@ public sealed partial class OutputPanelViewModel : ObservableObject
                 ? Text.Format("Output_SlideOf", slide.Number, slide.Count)
                 : verse is not null
                     ? Text.Format("Output_VerseOf", verse.Number, verse.Count)
-                    : media?.Kind == Miletec.Core.MediaLibrary.MediaKind.Picture
+                    : media?.Kind == Miletec.Core.MediaLibrary.MediaKind.Image
                         ? Text.Get("Player_Picture")
                         : media?.Kind == Miletec.Core.MediaLibrary.MediaKind.Video
                             ? Text.Get("Player_Video")
@@ -279,7 +279,7 @@ public sealed partial class OutputPanelViewModel : ObservableObject
             }
 
             this.ApplyContent();
-            if (this.AllWidgets().Any(widget => widget.Kind == WidgetKind.Clock))
+            if (this.AllWidgets().Any(widget => widget.Kind == WidgetKind.CurrentTime))
             {
                 this._clockTimer.Start();
             }

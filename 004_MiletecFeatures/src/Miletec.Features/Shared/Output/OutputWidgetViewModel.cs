@@ -149,7 +149,7 @@ public sealed partial class OutputWidgetViewModel : ObservableObject
         {
             // Only a video carries the player; a still picture is drawn as the background.
             Player = picture.Kind == MediaKind.Video ? player : null;
-            Draw(picture.Kind == MediaKind.Picture ? picture.Path : null, BackgroundKind.Image);
+            Draw(picture.Kind == MediaKind.Image ? picture.Path : null, BackgroundKind.Image);
             return;
         }
         Player = null;

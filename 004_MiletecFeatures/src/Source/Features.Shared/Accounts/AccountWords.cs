@@ -23,7 +23,7 @@ public static class AccountWords
         AuthError.BadCredentials => Text.Get("Auth_BadCredentials"),
         AuthError.AccountDisabled => Text.Get("Auth_AccountDisabled"),
         AuthError.EmailNotConfirmed => Text.Get("Auth_EmailNotConfirmed"),
-        AuthError.TooManyDevices => Text.Format("Auth_DeviceLimit", 2),
+        AuthError.DeviceLimitReached => Text.Format("Auth_DeviceLimit", 2),
         AuthError.Offline => Text.Get("Auth_Offline"),
         AuthError.GraceExpired => Text.Get("Auth_GraceExpired"),
         AuthError.TooManyAttempts => Text.Get("Auth_TooManyAttempts"),
@@ -41,8 +41,8 @@ public static class AccountWords
     {
         ConnectionFault.NameNotFound => Text.Get("Fault_NameNotFound"),
         ConnectionFault.NoRoute => Text.Get("Fault_NoRoute"),
-        ConnectionFault.SecureRefused => Text.Get("Fault_SecureRefused"),
-        ConnectionFault.SecureIntercepted => Text.Get("Fault_SecureIntercepted"),
+        ConnectionFault.SecureConnectionRefused => Text.Get("Fault_SecureRefused"),
+        ConnectionFault.SecureConnectionIntercepted => Text.Get("Fault_SecureIntercepted"),
         ConnectionFault.ClockWrong => Text.Get("Fault_ClockWrong"),
         ConnectionFault.ProxyRefused => Text.Get("Fault_ProxyRefused"),
         ConnectionFault.TimedOut => Text.Get("Fault_TimedOut"),
@@ -83,14 +83,14 @@ public static class AccountWords
         ArgumentNullException.ThrowIfNull(notice);
         return notice.Kind switch
         {
-            AccountNoticeKind.StateRefused => Text.Get("Notice_Refused"),
-            AccountNoticeKind.StateUnsaved => Text.Get("Notice_Unsaved"),
-            AccountNoticeKind.StateExpired => Text.Get("Notice_Expired"),
-            AccountNoticeKind.StateGraceLastDay => Text.Get("Notice_GraceToday"),
-            AccountNoticeKind.StateGraceDays => Text.Format("Notice_GraceDays", notice.DaysLeft),
-            AccountNoticeKind.NoticeUpdateDays => Text.Format("Notice_UpdateDays", notice.Version, notice.DaysLeft),
-            AccountNoticeKind.NoticeUpdateToday => Text.Format("Notice_UpdateToday", notice.Version),
-            AccountNoticeKind.NoticeUpdateOverdue => Text.Get("Notice_UpdateOverdue"),
+            AccountNoticeKind.Refused => Text.Get("Notice_Refused"),
+            AccountNoticeKind.Unsaved => Text.Get("Notice_Unsaved"),
+            AccountNoticeKind.Expired => Text.Get("Notice_Expired"),
+            AccountNoticeKind.GraceUrgent => Text.Get("Notice_GraceToday"),
+            AccountNoticeKind.GraceWarning => Text.Format("Notice_GraceDays", notice.DaysLeft),
+            AccountNoticeKind.UpdateAvailable => Text.Format("Notice_UpdateDays", notice.Version, notice.DaysLeft),
+            AccountNoticeKind.UpdateEnds => Text.Format("Notice_UpdateToday", notice.Version),
+            AccountNoticeKind.UpdateOverdue => Text.Get("Notice_UpdateOverdue"),
             _ => notice.Message,
         };
     }

@@ -356,7 +356,7 @@ public sealed class OutputController : IOutputController, IDisposable
                 continue;
             }
 
-            var ndi = widgets.FirstOrDefault(widget => widget.Kind == WidgetKind.Ndi);
+            var ndi = widgets.FirstOrDefault(widget => widget.Kind == WidgetKind.NdiOutput);
             if (ndi is not null && ndi.NdiEnabled)
             {
                 announced[screen.Id] = NdiQualities.Normalize(ndi.NdiQuality);
@@ -441,7 +441,7 @@ public sealed class OutputController : IOutputController, IDisposable
         }
 
         return new(screen, widgets, backgroundPath, backgroundKind,
-            widgets.Any(widget => widget.Kind == WidgetKind.Ndi && widget.NdiTransparent));
+            widgets.Any(widget => widget.Kind == WidgetKind.NdiOutput && widget.NdiTransparent));
     }
 
     private void Push()

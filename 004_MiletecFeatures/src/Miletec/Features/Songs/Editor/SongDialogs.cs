@@ -66,7 +66,7 @@ public sealed class SongDialogs : ISongDialogs
             Text.Get("SongEdit_SaveSlide"),
             initialValue: currentText,
             maxLength: 100000,
-            usesMultiLineInput: true);
+            isMultiline: true);
 
         TextPromptWindow prompter = new(prompt, _chrome) { Owner = Application.Current?.MainWindow };
         return prompter.ShowDialog() == true ? prompt.AcceptedValue : null;

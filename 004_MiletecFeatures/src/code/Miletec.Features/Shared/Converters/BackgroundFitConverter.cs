@@ -28,7 +28,7 @@ public sealed class BackgroundFitConverter : System.Windows.Data.IValueConverter
 
             {
 
-                BackgroundFit.Stretch => System.Windows.Media.Stretch.Fill,
+                BackgroundFit.Fill => System.Windows.Media.Stretch.Fill,
 
                 BackgroundFit.Fit => System.Windows.Media.Stretch.Uniform,
 
@@ -48,7 +48,7 @@ public sealed class BackgroundFitConverter : System.Windows.Data.IValueConverter
 
             {
 
-                System.Windows.Media.Stretch.Fill => BackgroundFit.Stretch,
+                System.Windows.Media.Stretch.Fill => BackgroundFit.Fill,
 
                 System.Windows.Media.Stretch.Uniform => BackgroundFit.Fit,
 

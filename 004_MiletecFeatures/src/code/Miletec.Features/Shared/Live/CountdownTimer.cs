@@ -230,7 +230,7 @@ public sealed class CountdownTimer : ICountdownTimer, IDisposable
 
         {
 
-            case FailureTally.Entry.New:
+            case FailureTally.Entry.Full:
 
                 if (suppressed > 0)
 
@@ -244,7 +244,7 @@ public sealed class CountdownTimer : ICountdownTimer, IDisposable
 
                 break;
 
-            case FailureTally.Entry.Repeat:
+            case FailureTally.Entry.Repeating:
 
                 SharedLog.CountdownListenerRepeating(_logger, exception.GetBaseException().GetType().Name);
 
