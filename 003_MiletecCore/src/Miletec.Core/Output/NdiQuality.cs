@@ -100,3 +100,15 @@ public static class NdiQualities
         return (Even(canvasWidth * ratio), Even(lines));
     }
 }
+
+/// <summary>What an NDI stream is sent at. Stored by name.</summary>
+public enum NdiQuality
+{
+    /// <summary>Follows the canvas.</summary>
+    Auto,
+
+    P1080,
+    P720,
+    P480,
+    P320,
+}
