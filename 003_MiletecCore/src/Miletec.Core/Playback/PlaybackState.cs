@@ -3,15 +3,15 @@ namespace Miletec.Core.Playback;
 /// <summary>What a player is doing. The numbers are the native engine's.</summary>
 public enum PlaybackState
 {
-    /// <summary>Nothing loaded.</summary>
-    Idle = 0,
+    /// <summary>Nothing on air.</summary>
+    Empty = 0,
 
-    Opening = 1,
-    Playing = 2,
-    Paused = 3,
-    Ended = 4,
-    Failed = 5,
+    /// <summary>A player that has loaded nothing.</summary>
+    Idle = 1,
 
-    /// <summary>Nothing on air; the same as Idle.</summary>
-    Empty = Idle,
+    Opening = 2,
+    Playing = 3,
+    Paused = 4,
+    Ended = 5,
+    Failed = 6,
 }
