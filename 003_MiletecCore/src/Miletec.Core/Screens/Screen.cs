@@ -1,5 +1,4 @@
 using Miletec.Core.Backgrounds;
-using Miletec.Core.Displays;
 using Miletec.Core.Primitives;
 
 namespace Miletec.Core.Screens;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Miletec.Core.Routing;
-using Miletec.Core.Slides;
 
 namespace Miletec.Core.Remote;
 
