@@ -12,6 +12,9 @@ public interface IAccountAccess
     /// <summary>Whether there is a session.</summary>
     bool IsSignedIn { get; }
 
+    /// <summary>What the account needs told now, or null.</summary>
+    AccountNotice? Notice { get; }
+
     /// <summary>Renews the session's tokens while it runs.</summary>
     Task RefreshAsync(CancellationToken cancellationToken);
 
@@ -20,4 +23,7 @@ public interface IAccountAccess
 
     /// <summary>Signs in and claims this computer's device slot.</summary>
     Task<SignInOutcome> SignInAsync(string email, string password, CancellationToken cancellationToken);
+
+    /// <summary>Signs this computer out: releases its device slot and forgets the saved session.</summary>
+    Task SignOutAsync(CancellationToken cancellationToken = default);
 }

@@ -8,4 +8,7 @@ public interface IAccountGateway
 
     /// <summary>Frees one device slot of the account.</summary>
     Task<bool> ReleaseAsync(AccountSession session, string deviceId, CancellationToken cancellationToken);
+
+    /// <summary>The account's device slots.</summary>
+    Task<IReadOnlyList<DeviceSlot>> DevicesAsync(AccountSession session, CancellationToken cancellationToken = default);
 }

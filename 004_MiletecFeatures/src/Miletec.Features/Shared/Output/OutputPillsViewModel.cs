@@ -129,7 +129,7 @@ public sealed partial class OutputPillViewModel : ObservableObject
     /// Whether something is wrong with this screen: the program is not
     /// current here, or its health is anything but current.
     /// </summary>
-    public bool HasTrouble => !IsCurrent || Health != DisplayHealth.Current;
+    public bool HasTrouble => !IsCurrent || Health != DisplayHealth.Good;
 
     /// <summary>
     /// What the pill says of the room, for screen readers and for the
