@@ -80,7 +80,7 @@ internal sealed class GlobalExceptionHandler
     {
         switch (_tally.Record(FailureTally.KeyOf(exception), Environment.TickCount64, out var suppressed))
         {
-            case FailureTally.Entry.LogIt:
+            case FailureTally.Entry.Full:
                 if (suppressed > 0)
                 {
                     AppLog.FailureRepeated(_logger, suppressed);
@@ -89,7 +89,7 @@ internal sealed class GlobalExceptionHandler
                 full(_logger, exception);
                 break;
 
-            case FailureTally.Entry.Suppress:
+            case FailureTally.Entry.Repeating:
                 AppLog.FailureRepeating(_logger, exception.GetBaseException().GetType().Name);
                 break;
         }
