@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging;
 using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Backgrounds;
+using Miletec.Core.Platform;
 using Miletec.Core.Primitives;
 using Miletec.Core.Security;
 using Miletec.Core.Settings;
@@ -51,7 +52,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
         string sourcePath, IProgress<double>? progress, CancellationToken cancellationToken)
     {
         // The source must pass the media-source filter before anything is read from it.
-        if (!FileDropGuard.IsMediaSource(sourcePath))
+        if (!MediaPaths.IsRegularFile(sourcePath))
         {
             return RefuseImport(BackgroundValidation.PathRefused);
         }
@@ -222,7 +223,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
     /// </summary>
     private void SweepPartial()
     {
-        (int Partial, int Unfinished) count = PartialFiles.Clear(_paths.MediaDirectory);
+        (int Partial, int Unfinished) count = MediaSafety.TryDelete(_paths.MediaDirectory);
         if (count.Partial + count.Unfinished > 0)
         {
             BackgroundLogMessages.LogPendingDeletesKept(_logger, count.Partial, count.Unfinished);
@@ -243,7 +244,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
 
     private void SweepPartial(string path)
     {
-        Exception? failure = PartialFiles.Remove(_paths.MediaDirectory, path);
+        Exception? failure = MediaSafety.TryDelete(_paths.MediaDirectory, path);
         if (failure is not null)
         {
             BackgroundLogMessages.LogStoredFileDeleteFailed(_logger, failure);

@@ -29,7 +29,7 @@ public sealed record ReleaseInfo(string Version, DateTimeOffset ReleasedUtc, str
     /// checked, named here, and everything else is refused. An address that is not there is not shown as a way to
     /// get it - it is simply not how Miletec comes to you.
     /// </remarks>
-    public static IReadOnlyList<string> DownloadHosts { get; } = new Wall<string>(ka.lg.R());
+    public static IReadOnlyList<string> DownloadHosts { get; } = [ka.lg.R()];
 
     /// <summary>
     /// Usable means there is a current release to act on - a real version, and an address that is safe to show.
