@@ -125,6 +125,27 @@ public static class BackgroundValidation
         return Result<string>.Success(line);
     }
 
+    /// <summary>A readable name for a background taken from a file's name, without its folders,
+    /// cut to <see cref="MaxNameLength"/>; "background" when nothing readable is left.</summary>
+    public static string CleanFileLabel(string? fileName)
+    {
+        if (string.IsNullOrWhiteSpace(fileName))
+        {
+            return "background";
+        }
+
+        int separator = fileName.LastIndexOfAny(['\\', '/', ':']);
+        string name = separator >= 0 ? fileName[(separator + 1)..] : fileName;
+        string line = VisibleText.Line(name);
+        if (line.Length > MaxNameLength)
+        {
+            line = line[..MaxNameLength].TrimEnd();
+        }
+
+        Result<string> cleaned = CleanName(line);
+        return cleaned.IsSuccess ? cleaned.Value : "background";
+    }
+
     /// <summary>Whether a dotted extension names an image or a video Miletec will take.
     /// Null for anything else.</summary>
     public static BackgroundKind? KindForExtension(string? extension)

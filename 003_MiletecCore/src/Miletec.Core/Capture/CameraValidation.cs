@@ -77,4 +77,33 @@ public static class CameraValidation
     /// <param name="device">The candidate device; may be <c>null</c>.</param>
     public static string Clean(string? device) =>
         IsDevice(device) ? device! : string.Empty;
+
+    /// <summary>
+    /// A camera's human-readable name with control characters dropped, cut at
+    /// <see cref="MaxNameLength"/>; the empty string when nothing is left.
+    /// </summary>
+    /// <param name="name">The name the enumerator reported; may be <c>null</c>.</param>
+    public static string CleanName(string? name)
+    {
+        if (string.IsNullOrEmpty(name))
+        {
+            return string.Empty;
+        }
+
+        var kept = new System.Text.StringBuilder(Math.Min(name.Length, MaxNameLength));
+        foreach (char c in name)
+        {
+            if (kept.Length == MaxNameLength)
+            {
+                break;
+            }
+
+            if (!char.IsControl(c))
+            {
+                kept.Append(c);
+            }
+        }
+
+        return kept.ToString().Trim();
+    }
 }

@@ -210,6 +210,22 @@ public static class MediaLibraryRules
         return string.Create(CultureInfo.InvariantCulture, $"{bytes / (1024.0 * 1024 * 1024):F1} GB");
     }
 
+    /// <summary>How the library writes a moment into its tables: round-trip, read back with
+    /// <see cref="DateTimeStyles.RoundtripKind"/>.</summary>
+    public const string StoredTimeFormat = "O";
+
+    /// <summary>The code of a write to the library that failed.</summary>
+    public const string StoreFailedCode = "media.store.failed";
+
+    /// <summary>What a failed write says when there is no translation of it.</summary>
+    public const string StoreFailedDefault = "Miletec could not save that to the media library. Check that the disk is not full and try again.";
+
+    /// <summary>The code of a read of the library that failed.</summary>
+    public const string ReadFailedCode = "media.read.failed";
+
+    /// <summary>What a failed read says when there is no translation of it.</summary>
+    public const string ReadFailedDefault = "Miletec could not read the media library. Try again.";
+
     /// <summary>A category name no operator typed.</summary>
     public static readonly Error NameRequired = new("media.name.required", "Give this category a name.");
 

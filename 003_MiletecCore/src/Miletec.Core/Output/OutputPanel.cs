@@ -1,3 +1,3 @@
 namespace Miletec.Core.Output;
 
-public sealed record OutputPanel(string Color, double Opacity);
+public sealed record OutputPanel(string Color, double Opacity = 1.0);

@@ -87,15 +87,15 @@ public static class SceneBuilder
 		if (string.IsNullOrEmpty(standbyPath))
 			return new OutputScene(screen.CanvasWidth, screen.CanvasHeight, Array.Empty<OutputWidget>(), transparent, string.Empty, false, string.Empty);
 
-		var fill = new OutputWidget(0, 0, screen.CanvasWidth, screen.CanvasHeight, new OutputMedia(standbyPath, false, OutputMedia.Crop), null, null, null, null, null);
+		var fill = new OutputWidget(0, 0, screen.CanvasWidth, screen.CanvasHeight, new OutputMedia(standbyPath, false, OutputFit.Crop), null, null, null, null, null);
 		return new OutputScene(screen.CanvasWidth, screen.CanvasHeight, new[] { fill }, transparent, string.Empty, false, string.Empty);
 	}
 
 	private static string Fit(BackgroundFit f) => f switch
 	{
-		BackgroundFit.Fill => OutputMedia.Fill,
-		BackgroundFit.Fit => OutputMedia.Fit,
-		_ => OutputMedia.Crop
+		BackgroundFit.Fill => OutputFit.Fill,
+		BackgroundFit.Fit => OutputFit.Fit,
+		_ => OutputFit.Crop
 	};
 
 	private static string Align(WidgetTextAlignment a) => a switch

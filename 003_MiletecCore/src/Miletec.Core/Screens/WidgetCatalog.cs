@@ -56,10 +56,10 @@ public static class WidgetCatalog
 
     /// <summary>
     /// Common widgets stand on every bar - they show on every screen - and the
-    /// others only on theirs.
+    /// others only on theirs. With no tab chosen every widget shows.
     /// </summary>
-    public static bool IsShownWhileDesigning(WidgetKind kind, WidgetGroup tab) =>
-        GroupOf(kind) is WidgetGroup.Common || GroupOf(kind) == tab;
+    public static bool IsShownWhileDesigning(WidgetKind kind, WidgetGroup? tab) =>
+        tab is null || GroupOf(kind) is WidgetGroup.Common || GroupOf(kind) == tab;
 
     public static bool IsMedia(WidgetKind kind) => kind is WidgetKind.Media;
 

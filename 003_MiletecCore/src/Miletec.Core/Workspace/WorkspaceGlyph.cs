@@ -29,7 +29,8 @@ public static class WorkspaceGlyph
     /// </summary>
     /// <exception cref="ArgumentException">The glyph is neither empty nor exactly one Private Use
     /// Area codepoint.</exception>
-    public static string Checked(string? glyph, string parameterName) =>
+    public static string Checked(
+        string? glyph, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(glyph))] string parameterName = "") =>
         IsAcceptable(glyph)
             ? glyph ?? string.Empty
             : throw new ArgumentException(
