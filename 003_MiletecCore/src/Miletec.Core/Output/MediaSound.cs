@@ -56,6 +56,6 @@ public static class MediaSound
         return drawn.Any(c =>
                    c.Kind == WidgetKind.NdiOutput && c.NdiEnabled) || !Plays(drawn)
             ? MeterKeys.Screen(screenId)
-            : "";
+            : MeterKeys.Media;
     }
 }
