@@ -205,7 +205,7 @@ public sealed record BibleReference(BibleBook Book, int? Chapter, int? Verse)
     }
 
     private static int MatchEnglish(Func<string, bool> matches) =>
-        BibleBookNames.English.FirstOrDefault(book => book.Item2.Any(matches)).Item1;
+        BibleBookNames.English.FirstOrDefault(book => book.Item2.Select(Letters).Any(matches)).Item1;
 
     private static int MatchOwn((int Number, string Name)[] own, Func<string, bool> matches) =>
         own.FirstOrDefault(book => matches(book.Name)).Number;
