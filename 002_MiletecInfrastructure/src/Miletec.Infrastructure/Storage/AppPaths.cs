@@ -15,6 +15,9 @@ public sealed class AppPaths : IAppPaths
 
     public AppPaths() : this(DefaultRoot(), sessionDirectory: null) { }
 
+    /// <summary>The same layout under another root, so a test can keep a library in a temp folder.</summary>
+    internal AppPaths(string root) : this(root, sessionDirectory: null) { }
+
     private AppPaths(string defaultRoot, string? sessionDirectory)
     {
         dataRoot = defaultRoot;

@@ -37,7 +37,7 @@ public static class ThrowawayLibrary
             string realRoot2 = Path.TrimEndingDirectorySeparator(Path.GetFullPath(realRoot));
             if (Overlaps(result, realRoot2) || Overlaps(realRoot2, result)) { return null; }
             DirectoryInfo directoryInfo = new DirectoryInfo(result);
-            if (!directoryInfo.Exists || (directoryInfo.Attributes & FileAttributes.ReparsePoint) != 0 || !File.Exists(Path.Combine(result, global::Localization.StringTable.GetString103()))) { return null; }
+            if (!directoryInfo.Exists || (directoryInfo.Attributes & FileAttributes.ReparsePoint) != 0 || !File.Exists(Path.Combine(result, Marker))) { return null; }
             return result;
         }
         catch (Exception exception) when (exception is ArgumentException

@@ -9,8 +9,14 @@ public interface IAppPaths
     /// <summary>The library database.</summary>
     string DatabaseFile { get; }
 
+    /// <summary>The folder of the diagnostic log files.</summary>
+    string LogsDirectory { get; }
+
     /// <summary>The folder of imported backgrounds.</summary>
     string MediaDirectory { get; }
+
+    /// <summary>The folder of the media library's files.</summary>
+    string MediaLibraryDirectory { get; }
 
     /// <summary>The folder of the saved sign-in and the device identity.</summary>
     string SessionDirectory { get; }

@@ -104,7 +104,7 @@ internal static partial class LogMessages
         Message = "The Tanglish table could not be read from the library; the default table is used.")]
     public static partial void LogTanglishLibraryReadFailed(this ILogger logger, Exception exception);
 
-    [LoggerMessage(EventId = 1340, Level = LogLevel.Debug,
+    [LoggerMessage(EventId = 1327, Level = LogLevel.Debug,
         Message = "A still picture of an imported video could not be kept; it will be made again when needed.")]
     public static partial void LogStillPictureNotKept(this ILogger logger, Exception exception);
 

@@ -7,9 +7,9 @@ internal sealed record MediaQuota(long Image, long Video, long Audio)
 {
     /// <summary>A platform that configured nothing still has a library.</summary>
     public static MediaQuota Shipped { get; } = new(
-        Image: 15L * 1024 * 1024,
-        Video: 30L * 1024 * 1024 * 1024,
-        Audio: 500L * 1024 * 1024);
+        Image: MediaLibraryRules.MaxImageBytes,
+        Video: MediaLibraryRules.MaxVideoBytes,
+        Audio: MediaLibraryRules.MaxAudioBytes);
 
     /// <summary>What a kind may take; an unknown kind may take nothing.</summary>
     public long LimitFor(MediaKind kind) => kind switch

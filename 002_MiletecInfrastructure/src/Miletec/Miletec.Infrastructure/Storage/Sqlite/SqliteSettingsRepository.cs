@@ -41,7 +41,7 @@ public sealed class SqliteSettingsRepository : ISettingsRepository
         "Settings-værdien må højst være 4.000 tegn.");
     private static readonly Error StorageError = new(
         "settings.storage",
-        "Settings-nøglen skal være 1-100 tegn (trimmet, case-sensitiv).");
+        "Indstillingen kunne ikke gemmes.");
 
     private readonly MiletecDatabase _database;
     private readonly IClock _clock;

@@ -490,23 +490,23 @@ public sealed class SqliteScreenWidgetRepository : IScreenWidgetRepository
             }
             var style = ReadStyle(reader);
             result.Add(new ScreenWidget(
-                id: reader.GetInt64(0),
-                screenId: reader.GetInt64(1),
-                kind: kind,
-                bounds: bounds,
-                style: style,
-                usesScreenBackground: reader.GetInt64(20) != 0,
-                backgroundFit: StoredName.Read<BackgroundFit>(reader.GetString(21), BackgroundFit.Fill),
-                ndiQuality: Miletec.Core.Output.NdiQualities.Parse(reader.GetString(27)),
-                ndiEnabled: reader.GetInt64(28) != 0,
-                ndiTransparent: reader.GetInt64(29) != 0,
-                cameraVideoDevice: Miletec.Core.Capture.CameraValidation.Clean(reader.GetString(30)),
-                cameraAudioDevice: Miletec.Core.Capture.CameraValidation.Clean(reader.GetString(31)),
-                cameraVideo: reader.GetInt64(32) != 0,
-                cameraAudio: reader.GetInt64(33) != 0,
-                cameraFit: StoredName.Read<BackgroundFit>(reader.GetString(34), BackgroundFit.Fill),
-                ndiCarryMediaAudio: reader.GetInt64(38) != 0,
-                mediaHeard: reader.GetInt64(39) != 0));
+                Id: reader.GetInt64(0),
+                ScreenId: reader.GetInt64(1),
+                Kind: kind,
+                Bounds: bounds,
+                Style: style,
+                UsesBackground: reader.GetInt64(20) != 0,
+                BackgroundFit: StoredName.Read<BackgroundFit>(reader.GetString(21), BackgroundFit.Fill),
+                NdiQuality: Miletec.Core.Output.NdiQualities.Parse(reader.GetString(27)),
+                NdiEnabled: reader.GetInt64(28) != 0,
+                NdiTransparent: reader.GetInt64(29) != 0,
+                CameraVideoDevice: Miletec.Core.Capture.CameraValidation.Clean(reader.GetString(30)),
+                CameraAudioDevice: Miletec.Core.Capture.CameraValidation.Clean(reader.GetString(31)),
+                CameraVideo: reader.GetInt64(32) != 0,
+                CameraAudio: reader.GetInt64(33) != 0,
+                CameraFit: StoredName.Read<BackgroundFit>(reader.GetString(34), BackgroundFit.Fill),
+                NdiMediaAudio: reader.GetInt64(38) != 0,
+                MediaAudio: reader.GetInt64(39) != 0));
         }
         return result;
     }
