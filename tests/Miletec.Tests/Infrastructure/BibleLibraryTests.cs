@@ -58,7 +58,7 @@ public sealed class BibleLibraryTests
                 Verse(book, 2, 1, "On the third day there was a wedding");
                 for (var verse = 1; verse <= 16; verse++)
                 {
-                    Verse(book, 3, verse, verse == 16 ? "For God so loved the world" : "Verse " + verse);
+                    Verse(book, 3, verse, verse == 16 ? "தேவன் உலகத்தில் அன்புகூர்ந்தார்" : "Verse " + verse);
                 }
             }
             transaction.Commit();
@@ -81,11 +81,11 @@ public sealed class BibleLibraryTests
 
         var chapter = (await current.ReadChapterAsync(43, 3, CancellationToken.None)).Value;
         Assert.Equal(16, chapter.Verses.Count);
-        Assert.Equal("For God so loved the world", chapter.Verses[15].Text);
+        Assert.Equal("தேவன் உலகத்தில் அன்புகூர்ந்தார்", chapter.Verses[15].Text);
         Assert.Equal(BibleErrors.NotFound.Code, (await current.ReadChapterAsync(43, 4, CancellationToken.None)).Error.Code);
 
         var search = new BibleWordSearch(shelf, TempLibrary.Log<BibleWordSearch>());
-        var hits = (await search.GetAsync(CancellationToken.None)).Value.Find("loved world", TanglishTable.Default).Value;
+        var hits = (await search.GetAsync(CancellationToken.None)).Value.Find("ulagaththil anbu", TanglishTable.Default).Value;
         var hit = Assert.Single(hits.Hits);
         Assert.Equal((43, 3, 16), (hit.Book.Number, hit.Chapter, hit.Verse.Number));
         Assert.True(search.IsReady);

@@ -75,6 +75,8 @@ public sealed class LibraryDatabaseTests
         }
 
         var file = Assert.Single(Directory.GetFiles(library.Paths.LogsDirectory, "miletec-*.log"));
-        Assert.Contains("Library opened for \"St Thomas\"", File.ReadAllText(file));
+        var written = File.ReadAllText(file);
+        Assert.Contains("[INF] Library opened for", written);
+        Assert.Contains("St Thomas", written);
     }
 }

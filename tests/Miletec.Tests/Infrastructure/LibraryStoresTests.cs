@@ -105,7 +105,8 @@ public sealed class LibraryStoresTests
         store.Changed += (_, _) => changed++;
         var edited = TanglishTable.Create([("zh", "ழ"), ("a", "அ")]).Value;
 
-        Assert.True((await store.SaveAsync(edited, CancellationToken.None)).IsSuccess);
+        var saved = await store.SaveAsync(edited, CancellationToken.None);
+        Assert.True(saved.IsSuccess, saved.IsFailure ? saved.Error.Code : null);
         Assert.Equal(edited.Write(), (await new TanglishTableStore(library.Settings, TempLibrary.Log<TanglishTableStore>())
             .GetAsync(CancellationToken.None)).Write());
 

@@ -106,7 +106,7 @@ public sealed class ScreensAndMediaFilesTests
         await media.AddAssetAsync(category, sound.Value);
 
         var assets = (await media.ListAssetsAsync(category, CancellationToken.None)).Value;
-        Assert.Equal([MediaKind.Audio, MediaKind.Image], assets.Select(asset => asset.Kind).Order());
+        Assert.Equal([MediaKind.Image, MediaKind.Audio], assets.Select(asset => asset.Kind).Order());
         var path = files.ResolvePath(picture.Value.FileName);
         Assert.Equal(TempLibrary.Png(1280, 720), File.ReadAllBytes(path!));
         Assert.NotNull(await files.SavePosterAsync(picture.Value.FileName, [1, 2, 3], CancellationToken.None));
