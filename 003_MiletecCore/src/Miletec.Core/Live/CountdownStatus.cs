@@ -1,8 +1,11 @@
 namespace Miletec.Core.Live;
 
-/// <summary>Where a countdown stands.</summary>
+/// <summary>Where a countdown stands. <see cref="Cleared"/> is the default, as <see cref="Countdown.Cleared"/> is.</summary>
 public enum CountdownStatus
 {
+    /// <summary>Nothing set.</summary>
+    Cleared,
+
     /// <summary>Set and waiting to run.</summary>
     Ready,
 
@@ -10,7 +13,4 @@ public enum CountdownStatus
 
     /// <summary>Ran down to zero.</summary>
     Finished,
-
-    /// <summary>Nothing set.</summary>
-    Cleared,
 }
