@@ -36,7 +36,7 @@ internal static partial class NetworkAdapters
                 NetworkInterfaceType.Wireless80211 => AdapterKind.Wifi,
                 NetworkInterfaceType.Ethernet or NetworkInterfaceType.GigabitEthernet => AdapterKind.Ethernet,
                 // PPP/Tunnel are VPN / tun adapters (Wintun, WireGuard, OpenVPN, Tailscale).
-                NetworkInterfaceType.Ppp or NetworkInterfaceType.Tunnel => AdapterKind.Vpn,
+                NetworkInterfaceType.Ppp or NetworkInterfaceType.Tunnel => AdapterKind.Tunnel,
                 _ => AdapterKind.Other
             };
 
@@ -100,10 +100,10 @@ internal static partial class NetworkAdapters
                         NetworkTrust trust = settings.GetConnectionStatus() switch
                         {
                             CategoryPublic => NetworkTrust.Untrusted,
-                            CategoryPrivate or CategoryDomain => NetworkTrust.Trusted,
+                            CategoryPrivate or CategoryDomain => NetworkTrust.Private,
                             _ => NetworkTrust.Unknown,
                         };
-                        result[id] = result.TryGetValue(id, out NetworkTrust known) && known != NetworkTrust.Trusted
+                        result[id] = result.TryGetValue(id, out NetworkTrust known) && known != NetworkTrust.Private
                             ? known : trust;
                     }
                     finally
