@@ -171,6 +171,12 @@ public sealed class RemoteControlHostTests : IAsyncLifetime
     private sealed class FrenchLanguage : IUiLanguageStore
     {
         public UiLanguage Current => UiLanguage.Find("fr")!;
+
+        public UiLanguage Chosen => Current;
+
+        public Task<UiLanguage> LoadAsync(CancellationToken cancellationToken) => Task.FromResult(Current);
+
+        public Task<Result> SaveAsync(UiLanguage language, CancellationToken cancellationToken) => throw new NotSupportedException();
     }
 
     /// <summary>A song deck of five slides, recording what the host asked of it.</summary>
