@@ -119,6 +119,23 @@ public sealed class RemoteControlHostTests : IAsyncLifetime
         Assert.Equal(WebSocketCloseStatus.PolicyViolation, (await again.ReceiveAsync(new byte[256], Timeout())).CloseStatus);
     }
 
+    [Fact]
+    public async Task A_taken_port_moves_to_the_next_and_no_network_does_not_start()
+    {
+        RemoteControlHost second = new(_surface, new FrenchLanguage(), new FixedClock(),
+            NullLogger<RemoteControlHost>.Instance, () => Result<string>.Success("127.0.0.1"));
+        Assert.True((await second.StartAsync()).IsSuccess);
+        Assert.NotEqual(_host.Status.Url, second.Status.Url);
+        await second.StopAsync();
+        Assert.False(second.Status.IsRunning);
+
+        RemoteControlHost offline = new(_surface, new FrenchLanguage(), new FixedClock(),
+            NullLogger<RemoteControlHost>.Instance, () => Result<string>.Failure(RemoteNetwork.NoNetwork));
+        Result started = await offline.StartAsync();
+        Assert.Equal(RemoteNetwork.NoNetwork, started.Error);
+        Assert.Equal(RemoteNetwork.NoNetwork, offline.Status.Problem);
+    }
+
     private async Task<JsonDocument> PairAsync(string key)
     {
         using HttpResponseMessage answer = await _http.PostAsJsonAsync("/pair", new { key });
