@@ -344,7 +344,11 @@ public sealed class RemoteControlHost : IRemoteControlHost
                 await phone.SendAsync(await AnswerAsync(request, phone.Token).ConfigureAwait(false)).ConfigureAwait(false);
             }
         }
-        catch (Exception error) when (error is WebSocketException or OperationCanceledException)
+        catch (OperationCanceledException)
+        {
+            // The host stopped, or a phone that was let go never answered.
+        }
+        catch (WebSocketException error)
         {
             RemoteHostLog.RelayFailed(_logger, error);
         }
