@@ -16,4 +16,8 @@ namespace Api.Json;
 [JsonSerializable(typeof(ClaimResponse))]
 [JsonSerializable(typeof(IReadOnlyList<TrackedLabel>))]
 [JsonSerializable(typeof(bool))]
-internal sealed partial class DeviceAuthJsonContext : JsonSerializerContext;
+internal sealed partial class DeviceAuthJsonContext : JsonSerializerContext
+{
+    /// <summary>The context with its own snake_case options (<see cref="JsonSerializerContext"/>'s <c>Default</c>).</summary>
+    public static DeviceAuthJsonContext Shared => Default;
+}
