@@ -68,14 +68,14 @@ internal static partial class AuthLog
     [LoggerMessage(EventId = 1209, Level = LogLevel.Information, Message = "Signed in.")]
     public static partial void LogSignedIn(ILogger log);
 
-    [LoggerMessage(EventId = 1210, Level = LogLevel.Information, Message = "Signed out.")]
+    [LoggerMessage(EventId = 1216, Level = LogLevel.Information, Message = "Signed out.")]
     public static partial void LogSignedOut(ILogger log);
 
-    [LoggerMessage(EventId = 1211, Level = LogLevel.Information,
+    [LoggerMessage(EventId = 1217, Level = LogLevel.Information,
         Message = "Supabase returned a server fault; trying once more.")]
     public static partial void LogServerFault(ILogger log);
 
-    [LoggerMessage(EventId = 1212, Level = LogLevel.Information,
+    [LoggerMessage(EventId = 1218, Level = LogLevel.Information,
         Message = "Could not open a connection to Supabase on attempt {attempt} ({reason}); trying again.")]
     public static partial void LogConnectionRetry(ILogger log, int attempt, string reason);
 
