@@ -8,7 +8,7 @@ same requests on loopback only, for the accounts, church name and current releas
 Sign-in and refresh are real: it issues random tokens, rotates refresh tokens and checks every bearer.
 
 The device-slot claim is the product's licence check, and it stays in force here: every claim is
-refused with the licence server's answer ({"held": false}); the account's other computers are listed.
+refused with the licence server's answer ({"held": false}); the account's computers can be listed.
 No setting, date, account or flag changes that. A slot can be released.
 
     python3 stubs/supabase/supabase_standin.py --port 54321 --anon-key local-anon-key \
@@ -141,10 +141,10 @@ class Handler(BaseHTTPRequestHandler):
                 return self.refuse(401, "bad_jwt", "Invalid or expired access token.")
             if url.path == "/rest/v1/rpc/claim_device_slot":
                 # The licence server's answer to every claim: no slot for this computer.
-                mine = state.devices[user["id"]]
-                others = [{"device_id": k, "label": v["label"], "last_seen": v["last_seen"]}
-                          for k, v in mine.items() if k != body.get("device_id")]
-                return self.answer(200, {"held": False, "devices": others})
+                return self.answer(200, {"held": False})
+            if url.path == "/rest/v1/rpc/list_device_slots":
+                return self.answer(200, [{"device_id": k, "label": v["label"], "last_seen": v["last_seen"]}
+                                         for k, v in state.devices[user["id"]].items()])
             if url.path == "/rest/v1/rpc/release_device_slot":
                 return self.answer(200, state.devices[user["id"]].pop(body.get("device_id"), None) is not None)
             if url.path == "/functions/v1/church-name":
@@ -176,7 +176,7 @@ class Handler(BaseHTTPRequestHandler):
 def main():
     parser = argparse.ArgumentParser(description=__doc__.split("\n")[0])
     parser.add_argument("--port", type=int, default=54321)
-    parser.add_argument("--anon-key", required=True)
+    parser.add_argument("--anon-key", default="local-stand-in")
     parser.add_argument("--account", nargs=2, action="append", metavar=("EMAIL", "PASSWORD"))
     parser.add_argument("--device", nargs=3, action="append", metavar=("EMAIL", "DEVICE_ID", "LABEL"))
     parser.add_argument("--church")

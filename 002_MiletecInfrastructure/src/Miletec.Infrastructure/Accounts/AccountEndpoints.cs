@@ -15,6 +15,9 @@ internal static class AccountEndpoints
     /// <summary>The database function that claims one of the account's device slots.</summary>
     public const string ClaimSlotUrl = "/rest/v1/rpc/claim_device_slot";
 
+    /// <summary>The database function that lists the account's device slots.</summary>
+    public const string ListSlotsUrl = "/rest/v1/rpc/list_device_slots";
+
     /// <summary>The database function that gives a device slot back.</summary>
     public const string ReleaseSlotUrl = "/rest/v1/rpc/release_device_slot";
 

@@ -96,13 +96,51 @@ public sealed class SupabaseGateway : IAccountGateway
             }
 
             AuthLog.LogDeviceSlotsFull(_logger);
-            var devices = (claim.Devices ?? [])
+        }
+
+        IReadOnlyList<DeviceSlot> devices;
+        try
+        {
+            devices = await DevicesAsync(session, cancellationToken).ConfigureAwait(false);
+        }
+        catch (Exception exception) when (exception is HttpRequestException or JsonException)
+        {
+            // The refusal stands; only the list to choose from is missing.
+            devices = [];
+        }
+
+        return SignInOutcome.AtDeviceLimit(session, devices);
+    }
+
+    /// <inheritdoc />
+    public async Task<IReadOnlyList<DeviceSlot>> DevicesAsync(AccountSession session, CancellationToken cancellationToken = default)
+    {
+        ArgumentNullException.ThrowIfNull(session);
+        if (!IsConfigured)
+        {
+            throw new HttpRequestException("Supabase is not configured.");
+        }
+
+        var (response, fault) = await _http.SendAsync(
+            () => Authorized(AccountEndpoints.ListSlotsUrl, session, JsonContent.Create(new Marker(), options: null)),
+            "the device-slot list", cancellationToken).ConfigureAwait(false);
+        using (response)
+        {
+            if (response is null)
+            {
+                throw new HttpRequestException($"The device slots could not be listed: {ConnectionFaults.Code(fault)}.");
+            }
+
+            response.EnsureSuccessStatusCode();
+            var listed = await response.Content
+                .ReadFromJsonAsync(DeviceAuthJsonContext.Shared.IReadOnlyListTrackedLabel, cancellationToken)
+                .ConfigureAwait(false) ?? [];
+            return listed
                 .Where(static device => !string.IsNullOrEmpty(device.DeviceId) && device.DeviceId.Length <= DeviceSlot.MaxIdLength)
                 .Take(DeviceSlot.MaxListed)
                 .Select(device => new DeviceSlot(device.DeviceId!, DeviceSlot.ShownLabel(device.Label ?? string.Empty),
                     device.LastSeen, device.DeviceId == _device.Id))
                 .ToList();
-            return SignInOutcome.AtDeviceLimit(session, devices);
         }
     }
 

@@ -21,8 +21,8 @@ internal sealed record TokenUser(string? Id, string? Email);
 /// <summary>A refusal, read by its stable code and never by its words.</summary>
 internal sealed record ErrorResponse(string? ErrorCode);
 
-/// <summary>The answer to a claim: held, or refused with the account's other computers.</summary>
-internal sealed record ClaimResponse(bool Held, IReadOnlyList<TrackedLabel>? Devices);
+/// <summary>The answer to a claim: held, or refused.</summary>
+internal sealed record ClaimResponse(bool Held);
 
 /// <summary>One computer holding a device slot of the account.</summary>
 internal sealed record TrackedLabel(string? DeviceId, string? Label, DateTimeOffset LastSeen);

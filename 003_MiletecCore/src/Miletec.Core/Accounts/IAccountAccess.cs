@@ -12,12 +12,18 @@ public interface IAccountAccess
     /// <summary>Whether there is a session.</summary>
     bool IsSignedIn { get; }
 
+    /// <summary>What the church needs told about the sign-in now, or null.</summary>
+    AccountNotice? Notice { get; }
+
     /// <summary>Renews the session's tokens while it runs.</summary>
-    Task RefreshAsync(CancellationToken cancellationToken);
+    Task RefreshAsync(CancellationToken cancellationToken = default);
 
     /// <summary>Restores the saved session at start and re-checks it.</summary>
-    Task<SignInOutcome> RestoreAsync(CancellationToken cancellationToken);
+    Task<SignInOutcome> RestoreAsync(CancellationToken cancellationToken = default);
 
     /// <summary>Signs in and claims this computer's device slot.</summary>
-    Task<SignInOutcome> SignInAsync(string email, string password, CancellationToken cancellationToken);
+    Task<SignInOutcome> SignInAsync(string email, string password, CancellationToken cancellationToken = default);
+
+    /// <summary>Gives this computer's device slot back and forgets the sign-in.</summary>
+    Task SignOutAsync(CancellationToken cancellationToken = default);
 }
