@@ -7,25 +7,25 @@ namespace Miletec.Features.Settings;
 internal static partial class SettingsLog
 {
     [LoggerMessage(
-        EventId = 2501,
+        EventId = 2514,
         Level = LogLevel.Information,
         Message = "The {asset} was changed.")]
     public static partial void BrandPictureChanged(ILogger logger, BrandAsset asset);
 
     [LoggerMessage(
-        EventId = 2502,
+        EventId = 2515,
         Level = LogLevel.Error,
         Message = "A settings operation failed.")]
     public static partial void SettingsFailed(ILogger logger, Exception exception);
 
     [LoggerMessage(
-        EventId = 2503,
+        EventId = 2516,
         Level = LogLevel.Information,
         Message = "The remote control was switched on.")]
     public static partial void RemoteStarted(ILogger logger);
 
     [LoggerMessage(
-        EventId = 2504,
+        EventId = 2517,
         Level = LogLevel.Information,
         Message = "The remote control was switched off.")]
     public static partial void RemoteStopped(ILogger logger);
