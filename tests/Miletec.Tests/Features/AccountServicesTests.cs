@@ -3,12 +3,16 @@ using Miletec.Core.Abstractions;
 using Miletec.Core.Accounts;
 using Miletec.Core.Primitives;
 using Miletec.Core.Updates;
+using Miletec.Features.Shared.Accounts;
 using Miletec.Features.Shared.Updates;
 
 namespace Miletec.Tests.Features;
 
-/// <summary>The start-up update check as App joins it: <see cref="UpdateWatch"/> then <see cref="UpdateStanding.MustUpdateNow"/>.</summary>
-public sealed class UpdateWatchTests
+/// <summary>
+/// What runs beside the account: the start-up update check as App joins it (<see cref="UpdateWatch"/>
+/// then <see cref="UpdateStanding.MustUpdateNow"/>) and the church's name (<see cref="ChurchDetails"/>).
+/// </summary>
+public sealed class AccountServicesTests
 {
     private static readonly DateTimeOffset Now = new(2026, 12, 10, 12, 0, 0, TimeSpan.Zero);
 
@@ -53,6 +57,24 @@ public sealed class UpdateWatchTests
         Assert.False(UpdateStanding.MustUpdateNow(signedOut.State, signedOut.Answered));
     }
 
+    [Fact]
+    public async Task The_church_name_is_fetched_for_the_session_and_dropped_at_sign_out()
+    {
+        var account = new Account(Session);
+        var registry = new Registry();
+        using var details = new ChurchDetails(account, registry, NullLogger<ChurchDetails>.Instance);
+
+        Result<string> loaded = await details.LoadAsync(CancellationToken.None);
+
+        Assert.Equal("Grace Chapel", loaded.Value);
+        Assert.Equal("Grace Chapel", details.Name);
+        Assert.Same(Session, registry.AskedFor);
+
+        account.SignOut();
+        Assert.Null(details.Name);
+        Assert.True((await details.LoadAsync(CancellationToken.None)).IsFailure);
+    }
+
     private static ReleaseInfo Release(DateTimeOffset released) =>
         new("99.0.0", released, "https://github.com/miletec/miletec/releases/latest", "Fixes.");
 
@@ -74,13 +96,30 @@ public sealed class UpdateWatchTests
         public DateTimeOffset UtcNow => Now;
     }
 
+    private sealed class Registry : IChurchRegistry
+    {
+        public AccountSession? AskedFor { get; private set; }
+
+        public Task<Result<string>> GetNameAsync(AccountSession session, CancellationToken cancellationToken)
+        {
+            AskedFor = session;
+            return Task.FromResult(Result<string>.Success("Grace Chapel"));
+        }
+    }
+
     private sealed class Account(AccountSession? session) : IAccountAccess
     {
-        public event EventHandler? Changed { add { } remove { } }
+        public event EventHandler? Changed;
 
-        public AccountSession? Current => session;
+        public AccountSession? Current { get; private set; } = session;
 
-        public bool IsSignedIn => session is not null;
+        public bool IsSignedIn => Current is not null;
+
+        public void SignOut()
+        {
+            Current = null;
+            Changed?.Invoke(this, EventArgs.Empty);
+        }
 
         public AccountNotice? Notice => null;
 
