@@ -76,7 +76,7 @@ public sealed class AccountTests(SupabaseStandIn server) : IClassFixture<Supabas
     }
 
     [Fact]
-    public async Task A_stored_session_is_restored_offline_within_grace_and_refused_past_it()
+    public async Task A_stored_session_is_restored_offline_within_grace_signed_out_and_refused_past_grace()
     {
         var closed = ClosedLoopbackUrl();
         _store.Held = StoredSession(TimeSpan.FromDays(25));
@@ -87,6 +87,13 @@ public sealed class AccountTests(SupabaseStandIn server) : IClassFixture<Supabas
         Assert.True(within.Succeeded);
         Assert.True(access.IsSignedIn);
         Assert.Equal(AccountNoticeKind.GraceWarning, access.Notice!.Kind);
+
+        var changed = 0;
+        access.Changed += (_, _) => changed++;
+        await access.SignOutAsync();
+        Assert.False(access.IsSignedIn);
+        Assert.Null(_store.Held);
+        Assert.Equal(1, changed);
 
         _store.Held = StoredSession(SessionGrace.Period + TimeSpan.FromHours(1));
         var past = await Access(closed).RestoreAsync();
