@@ -47,7 +47,7 @@ public sealed class StringCatalogTests
             }
         }
 
-        Assert.Empty(problems);
+        Assert.True(problems.Count == 0, string.Join(Environment.NewLine, problems));
     }
 
     private static HashSet<int> Holes(string text) =>
