@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using Miletec.Core.Localization;
 using Miletec.Core.Primitives;
 using Miletec.Features.Shared.Localization;
+using Miletec.Infrastructure.Storage.Sqlite;
 
 namespace Miletec.Tests.Localization;
 
@@ -128,9 +129,9 @@ public sealed class StringCatalogTests
                 && !file.Contains($"{Path.DirectorySeparatorChar}bin{Path.DirectorySeparatorChar}", StringComparison.Ordinal));
     }
 
-    /// <summary>Every error Core declares as a static field or property.</summary>
+    /// <summary>Every error Core and Infrastructure declare as a static field or property.</summary>
     private static IEnumerable<Error> ErrorsDeclared() =>
-        new[] { typeof(Error).Assembly }
+        new[] { typeof(Error).Assembly, typeof(MiletecDatabase).Assembly }
             .SelectMany(assembly => assembly.GetTypes())
             .Where(type => !type.ContainsGenericParameters)
             .SelectMany(type => type.GetFields(Declared).Where(field => field.FieldType == typeof(Error)).Select(field => field.GetValue(null))
