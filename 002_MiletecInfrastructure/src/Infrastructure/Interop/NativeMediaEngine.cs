@@ -99,7 +99,7 @@ public sealed class NativeMediaEngine(ILogger<NativeMediaEngine> logger) : IMedi
             var status = Open(
                 bytes,
                 (UIntPtr)bytes.Length,
-                settings.Repeat == RepeatMode.Repeat ? 1 : 0,
+                settings.Repeat == RepeatMode.One ? 1 : 0,
                 PlaybackRules.ClampVolume(settings.Volume),
                 settings.IsMuted ? 1 : 0,
                 out var verifiedStart);
@@ -135,7 +135,7 @@ public sealed class NativeMediaEngine(ILogger<NativeMediaEngine> logger) : IMedi
 
     public void SetMuted(bool muted) => Send(CmdMuted, muted ? 1 : 0);
 
-    public void SetRepeat(RepeatMode repeat) => Send(CmdRepeat, repeat == RepeatMode.Repeat ? 1 : 0);
+    public void SetRepeat(RepeatMode repeat) => Send(CmdRepeat, repeat == RepeatMode.One ? 1 : 0);
 
     public void SetHeardInRoom(bool heard) => Send(CmdHeard, heard ? 1 : 0);
 

@@ -123,7 +123,7 @@ public sealed class NativeDisplaySurfaces : IDisplaySurfaces, IDisposable
 
         try
         {
-            return OutputHealth((ulong)handle, out int health) == Ok && health is (int)DisplayHealth.Ok or (int)DisplayHealth.Occluded
+            return OutputHealth((ulong)handle, out int health) == Ok && health is (int)DisplayHealth.Good or (int)DisplayHealth.Occluded
                 ? (DisplayHealth)health
                 : DisplayHealth.Lost;
         }
