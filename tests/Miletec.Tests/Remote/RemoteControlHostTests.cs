@@ -197,7 +197,7 @@ public sealed class RemoteControlHostTests : IAsyncLifetime
     }
 
     /// <summary>A song deck of five slides, recording what the host asked of it.</summary>
-    private sealed class FakeSurface : IRemoteControlSurface
+    internal sealed class FakeSurface : IRemoteControlSurface
     {
         private int _number;
 
