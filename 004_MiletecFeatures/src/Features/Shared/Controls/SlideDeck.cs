@@ -32,6 +32,8 @@ public sealed class SlideDeck : Control
     private FrameworkElement? _primary;
     private FrameworkElement? _secondary;
 
+    static SlideDeck() => DefaultStyleKeyProperty.OverrideMetadata(typeof(SlideDeck), new FrameworkPropertyMetadata(typeof(SlideDeck)));
+
     public SlideDeck()
     {
         SizeChanged += (_, _) => Settle(animate: false);
