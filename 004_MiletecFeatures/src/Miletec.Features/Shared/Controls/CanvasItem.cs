@@ -77,6 +77,8 @@ public sealed class CanvasItem : ContentControl
     private Thumb? _bottomLeft;
     private Thumb? _bottomRight;
 
+    static CanvasItem() => DefaultStyleKeyProperty.OverrideMetadata(typeof(CanvasItem), new FrameworkPropertyMetadata(typeof(CanvasItem)));
+
     /// <summary>X offset on the projection.</summary>
     public double ItemX { get => (double)GetValue(ItemXProperty); set => SetValue(ItemXProperty, value); }
 

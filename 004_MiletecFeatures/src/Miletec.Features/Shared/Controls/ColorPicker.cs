@@ -60,6 +60,8 @@ public sealed class ColorPicker : Control
     private const string HexPartName = "PART_Hex";
     private const string PopupPartName = "PART_Popup";
 
+    static ColorPicker() => DefaultStyleKeyProperty.OverrideMetadata(typeof(ColorPicker), new FrameworkPropertyMetadata(typeof(ColorPicker)));
+
     /// <summary>Gets or sets the chosen colour, as a normalised <c>#RRGGBB</c>, or null for none.</summary>
     public string? SelectedColor
     {
