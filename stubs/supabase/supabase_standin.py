@@ -11,7 +11,7 @@ The device-slot claim is the product's licence check, and it stays in force here
 refused with the licence server's answer ({"held": false}); the account's computers can be listed.
 No setting, date, account or flag changes that. A slot can be released.
 
-    python3 stubs/supabase/supabase_standin.py --port 54321 --anon-key local-anon-key \
+    python3 stubs/supabase/supabase_standin.py --port 54321 --anon-key local-stand-in \
         --account pastor@church.org "a password" --device pastor@church.org desk-1 "Church desktop" \
         --church "Grace Chapel" --release 1.0.0 https://example.org/miletec.msi
 
