@@ -113,11 +113,13 @@ public sealed class AccountTests(SupabaseStandIn server) : IClassFixture<Supabas
         var release = await new SupabaseReleases(http, NullLogger<SupabaseReleases>.Instance)
             .GetCurrentAsync(session, CancellationToken.None);
         var refused = await Registry(server.Url).GetNameAsync(session with { AccessToken = "forged" }, CancellationToken.None);
+        var offline = await Registry(ClosedLoopbackUrl()).GetNameAsync(session, CancellationToken.None);
 
         Assert.Equal("Grace Chapel", name.Value);
         Assert.Equal("2.0.0", release.Value!.Version);
         Assert.Equal(SupabaseStandIn.DownloadUrl, release.Value.DownloadUrl);
-        Assert.False(refused.IsSuccess);
+        // A refusal or no connection is "not reached", not an answer Miletec can't read.
+        Assert.Equal(("church_registry.unreachable", "church_registry.unreachable"), (refused.Error.Code, offline.Error.Code));
     }
 
     [Fact]

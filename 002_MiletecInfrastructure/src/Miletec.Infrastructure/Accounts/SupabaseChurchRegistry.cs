@@ -49,7 +49,7 @@ public sealed class SupabaseChurchRegistry : IChurchRegistry
             if (!response.IsSuccessStatusCode)
             {
                 AuthLog.LogLookupUnreachableStatus(_logger, (int)response.StatusCode);
-                return Result<string>.Failure(ErrorCatalog.InvalidResponse);
+                return Result<string>.Failure(ErrorCatalog.LookupFailed);
             }
 
             var answer = await response.Content
@@ -62,7 +62,7 @@ public sealed class SupabaseChurchRegistry : IChurchRegistry
         catch (Exception exception) when (IsTransient(exception))
         {
             AuthLog.LogLookupNoConnection(_logger);
-            return Result<string>.Failure(ErrorCatalog.InvalidResponse);
+            return Result<string>.Failure(ErrorCatalog.LookupFailed);
         }
     }
 
