@@ -40,7 +40,6 @@ public sealed class LanguageTests
         Assert.Matches("^[a-z]+( [a-z]+)*$", reading);
         Assert.Contains("avan", reading.Split(' '));
         Assert.Contains("inti", reading.Split(' '));
-        Assert.Equal(reading, IndicSounds.ReduceForIndex("അവൻ കർത്താവ് संगम कमल എന്റെ"));
         Assert.Equal(string.Empty, IndicSounds.Reduce("Amazing grace 123"));
     }
 

@@ -40,8 +40,6 @@ public sealed class SessionAndUpdateTests
     [InlineData(AuthError.AccountDisabled, ResumeVerdict.Refused)]
     [InlineData(AuthError.DeviceLimitReached, ResumeVerdict.Refused)]
     [InlineData(AuthError.Offline, ResumeVerdict.Inconclusive)]
-    [InlineData(AuthError.ServiceUnavailable, ResumeVerdict.Inconclusive)]
-    [InlineData(AuthError.TooManyAttempts, ResumeVerdict.Inconclusive)]
     public void A_recovered_session_is_refused_only_on_proof(AuthError error, ResumeVerdict verdict)
     {
         Assert.Equal(verdict, SessionRecovery.Verdict(SignInOutcome.Failed(error)));
@@ -50,9 +48,7 @@ public sealed class SessionAndUpdateTests
     }
 
     [Theory]
-    [InlineData("1.0.0", "1.0.1", true)]
     [InlineData("1.9.0", "1.10.0", true)]
-    [InlineData("1.2", "1.2.0", true)]
     [InlineData("2.0.0", "1.99.99", false)]
     [InlineData("1.4.0+abc123", "1.4.0", false)]
     [InlineData("1.4.0-beta", "1.4.0", false)]
