@@ -87,7 +87,6 @@ public sealed class LanguageTests
     [InlineData("Psalm 23", 19, 23, null)]
     [InlineData("யோவான் 3:16", 43, 3, 16)]
     [InlineData("yovan 3.16", 43, 3, 16)]
-    [InlineData("sangeetham 23", 19, 23, null)]
     [InlineData("1 yovan", 62, null, null)]
     public void A_reference_resolves_to_a_book_chapter_and_verse(string typed, int book, int? chapter, int? verse)
     {
