@@ -320,8 +320,8 @@ public sealed partial class ScreenCanvasViewModel : ObservableObject
         ScreenWidget widget = reread.FirstOrDefault(item => item.Id == added.Value)
             ?? new ScreenWidget(
                 added.Value, screen.Id, kind, bounds, WidgetStyle.Default, false,
-                BackgroundFit.Fill, NdiQuality.Auto, true, false, string.Empty, string.Empty,
-                true, false, BackgroundFit.Fill, true, true);
+                BackgroundFit.Crop, NdiQuality.Auto, true, false, string.Empty, string.Empty,
+                true, false, BackgroundFit.Crop, true, true);
 
         CanvasWidgetViewModel placedWidget = Track(new CanvasWidgetViewModel(widget, screen.CanvasWidth, screen.CanvasHeight));
         Place(placedWidget);

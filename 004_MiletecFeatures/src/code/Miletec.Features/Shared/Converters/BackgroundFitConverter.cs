@@ -52,10 +52,10 @@ public sealed class BackgroundFitConverter : System.Windows.Data.IValueConverter
 
                 System.Windows.Media.Stretch.Uniform => BackgroundFit.Fit,
 
-                _ => BackgroundFit.Fill,
+                _ => BackgroundFit.Crop,
 
             }
 
-            : BackgroundFit.Fill;
+            : BackgroundFit.Crop;
 
 }
