@@ -180,6 +180,7 @@ public sealed class OutputController : IOutputController, IDisposable
         if (!_watching)
         {
             WatchHealthAsync();
+            _ = KeepTimeAsync();
         }
 
         if (_syncing)
@@ -619,6 +620,28 @@ public sealed class OutputController : IOutputController, IDisposable
 
     private DisplayHealth HealthOf(long screenId) =>
         _driven.TryGetValue(screenId, out var driven) ? _surfaces.Health(driven.Handle) : DisplayHealth.Off;
+
+    /// <summary>Redraws each second while a screen shows the time, so its clock keeps going.</summary>
+    private async Task KeepTimeAsync()
+    {
+        try
+        {
+            using var timer = new PeriodicTimer(TimeSpan.FromSeconds(1));
+            while (await timer.WaitForNextTickAsync(_lifetime.Token).ConfigureAwait(true))
+            {
+                if (IsPlaced(WidgetKind.CurrentTime))
+                {
+                    PushSafely();
+                }
+            }
+        }
+        catch (OperationCanceledException)
+        {
+        }
+        catch (ObjectDisposedException)
+        {
+        }
+    }
 
     private async Task WatchHealthAsync()
     {
