@@ -52,11 +52,14 @@ function connect() {
     $('app').hidden = false;
     send({ type: 'state' });
   };
-  socket.onmessage = event => receive(JSON.parse(event.data));
+  socket.onmessage = event => {
+    localStorage.setItem('paired', '1');
+    receive(JSON.parse(event.data));
+  };
   socket.onclose = event => {
     socket = null;
     if (event.code === 1008) {
-      showPair(say('notPaired'));
+      showPair(localStorage.getItem('paired') ? say('notPaired') : '');
       return;
     }
     banner(say('offline'));

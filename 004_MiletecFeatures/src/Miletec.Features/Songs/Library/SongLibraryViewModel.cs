@@ -190,6 +190,7 @@ public sealed partial class SongLibraryViewModel : ObservableObject
                 HasMore = false;
                 SelectedSong = null;
                 TotalCount = await _repository.CountAsync(_query, token).ConfigureAwait(true);
+                OnPropertyChanged(nameof(CountLabel));
             }
 
             SongPage page = await _repository.ListTitlesAsync(_query, _nextCursor, PageSize, token).ConfigureAwait(true);
