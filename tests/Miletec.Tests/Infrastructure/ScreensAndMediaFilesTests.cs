@@ -1,5 +1,8 @@
 using Miletec.Core.Backgrounds;
+using Miletec.Core.Live;
 using Miletec.Core.MediaLibrary;
+using Miletec.Core.Output;
+using Miletec.Core.Playback;
 using Miletec.Core.Screens;
 using Miletec.Infrastructure.Storage.Media;
 using Miletec.Infrastructure.Storage.Sqlite;
@@ -32,6 +35,23 @@ public sealed class ScreensAndMediaFilesTests
         var slide = audience.Single(widget => widget.Kind == WidgetKind.CurrentSlide);
         Assert.Equal((true, 150d, 110d), (slide.UsesBackground, slide.Style.PaddingLeft, slide.Style.PaddingTop));
         Assert.Equal(BackgroundFit.Fit, audience.Single(widget => widget.Kind == WidgetKind.Media).BackgroundFit);
+    }
+
+    [Fact]
+    public async Task A_live_video_plays_in_the_media_widget_in_place_of_the_background()
+    {
+        using var library = new TempLibrary();
+        var screens = Screens(library);
+        await screens.CreateStartersAsync(StarterScreens.Build(StarterScreens.EnglishName), CancellationToken.None);
+        var audience = (await screens.ListAsync(CancellationToken.None)).Single(screen => screen.Icon == ScreenIcon.Audience);
+        var widgets = await new SqliteScreenWidgetRepository(library.Database, library.Clock, TempLibrary.Log<SqliteScreenWidgetRepository>())
+            .ListAsync(audience.Id, CancellationToken.None);
+
+        var video = new LiveMedia(1, "Welcome", MediaKind.Video, "welcome.mp4", "/media/welcome.mp4");
+        var scene = SceneBuilder.Build(audience, widgets, new LiveContent(null, string.Empty, null, null, Media: video), "/backgrounds/waves.png", BackgroundKind.Image);
+
+        Assert.Single(scene.Widgets, widget => widget.Player is not null);
+        Assert.DoesNotContain(scene.Widgets, widget => widget.Media is not null);
     }
 
     [Fact]

@@ -16,5 +16,5 @@ public sealed record LiveMedia(long AssetId, string Name, MediaKind Kind, string
     /// <summary>
     /// Whether the item shows a picture.
     /// </summary>
-    public bool HasPicture => Kind is MediaKind.Image;
+    public bool HasPicture => Kind is MediaKind.Image or MediaKind.Video;
 }
