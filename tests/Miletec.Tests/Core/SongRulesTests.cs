@@ -116,6 +116,7 @@ public sealed class SongRulesTests
         Assert.Equal(LyricPaste.NothingCopied, LyricPaste.Read(" \r\n\t").Error);
         Assert.Equal(LyricPaste.TooLong, LyricPaste.Read(new string('a', 100_001)).Error);
         Assert.Equal(LyricPaste.LinkFound, LyricPaste.Read("Song title\ndds://songs/42").Error);
+        Assert.Equal(LyricPaste.LinkFound, LyricPaste.Read("Song title\nplay along at worship.tempo").Error);
         Assert.Contains("100", LyricPaste.TooLong.Message, StringComparison.Ordinal);
     }
 

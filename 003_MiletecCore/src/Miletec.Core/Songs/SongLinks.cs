@@ -37,7 +37,7 @@ public static class SongLinks
     };
     private static readonly HashSet<string> SearchValueTokens = new(StringComparer.OrdinalIgnoreCase);
     private static readonly char[] ValueTrim = ['(', ')', '[', ']', '{', '}', '<', '>', '"', '\'', ',', ';', ':', '!', '?', '.', '-', '“', '”', '‘', '’', '*', '_', '|', '–', '—'];
-    private static readonly SearchValues<char> ValueTrimChars = SearchValues.Create(ValueTrim.AsSpan());
+    private static readonly SearchValues<char> ValueTrimChars = SearchValues.Create(ValueTrim.Where(c => c != '.').ToArray().AsSpan());
 
     /// <summary>
     /// Metindeki ilk şarkı bağlamasını verir; yoksa <c>null</c>. Önce açık işaretler, sonra ad ön
