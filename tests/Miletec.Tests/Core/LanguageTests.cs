@@ -53,6 +53,7 @@ public sealed class LanguageTests
         Assert.Equal("காறு", table.ToTamil("kaarru"));
         Assert.Equal("கர்த்தர் 3:16", table.ToTamil("karththar 3:16"));
         Assert.Equal("ஐயா", table.ToTamil("aiyaa"));
+        Assert.Equal("நாம்", table.ToTamil("naam"));
     }
 
     [Fact]
@@ -68,6 +69,7 @@ public sealed class LanguageTests
         Assert.Equal(TanglishTable.TypedInvalid, TanglishTable.CheckRule("kaaaa", "க").Error);
         Assert.Equal(TanglishTable.TamilInvalid, TanglishTable.CheckRule("k", "கா").Error);
         Assert.Equal(TanglishTable.StoredInvalid, TanglishTable.Read("k").Error);
+        Assert.Equal(TanglishTable.NoRules, TanglishTable.Create([]).Error);
         Assert.Equal(TanglishTable.TooManyRules, TanglishTable.Create(Enumerable.Range(0, 151).Select(i => ($"{(char)('a' + (i % 26))}{(char)('a' + (i / 26))}", "க"))).Error);
     }
 

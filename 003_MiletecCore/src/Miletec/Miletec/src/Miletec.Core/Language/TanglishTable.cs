@@ -83,7 +83,7 @@ public sealed class TanglishTable
         new("^r", "ற"),
         new("^th", "த"),
         new("^ng", "ங"),
-        new("^n", "ன"),
+        new("^n", "ந"),
         new("^l", "ல"),
         new("^k", "க"),
         new("^ch", "ச"),
@@ -115,6 +115,11 @@ public sealed class TanglishTable
     public static readonly Error TooManyRules = new(
         $"A table holds at most {MaxRules} rules.",
         $"Remove a rule before adding one; a table holds at most {MaxRules}.");
+
+    /// <summary>Why a table would hold no rules at all.</summary>
+    public static readonly Error NoRules = new(
+        "A table holds at least one rule.",
+        "Keep at least one rule in the table.");
 
     /// <summary>Why the stored form of a table cannot be read.</summary>
     public static readonly Error StoredInvalid = new(
@@ -170,6 +175,11 @@ public sealed class TanglishTable
             }
 
             rules.Add(rule.Value);
+        }
+
+        if (rules.Count == 0)
+        {
+            return Result<TanglishTable>.Failure(NoRules);
         }
 
         return Result<TanglishTable>.Success(new TanglishTable(rules));
