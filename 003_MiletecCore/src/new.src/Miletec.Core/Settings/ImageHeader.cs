@@ -135,8 +135,8 @@ public static class ImageHeader
             return true;
         }
 
-        long w = Math.Abs(BinaryPrimitives.ReadInt32LittleEndian(b[18..22]));
-        long h = Math.Abs(BinaryPrimitives.ReadInt32LittleEndian(b[22..26]));
+        long w = Math.Abs((long)BinaryPrimitives.ReadInt32LittleEndian(b[18..22]));
+        long h = Math.Abs((long)BinaryPrimitives.ReadInt32LittleEndian(b[22..26]));
         if (w > int.MaxValue || h > int.MaxValue)
             return false;
 
