@@ -165,7 +165,8 @@ public sealed record WidgetStyle(
     public static bool IsSafeFontFamily(string? name) =>
         !string.IsNullOrWhiteSpace(name)
         && name.Length <= MaxFontFamilyLength
-        && !name.Any(static c => char.IsControl(c) || c is ',' or '/' or '\\' or '#' or '%' or ':');
+        && !name.Any(static c => char.IsControl(c) || c is ',' or '/' or '\\' or '#' or '%' or ':'
+            or ';' or '{' or '}' or '"' or '\'');
 
     private static double WriteBack(double value, double fallback, double min, double max)
     {
