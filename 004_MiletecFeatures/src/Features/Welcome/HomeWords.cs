@@ -36,7 +36,7 @@ public static class HomeWords
     /// <summary>The time of day, as the language this page is read in writes it.</summary>
     public static string TimeLine(DateTimeOffset local) => IsEnglish
         ? HomeMoment.TimeLine(local)
-        : local.ToString("h:mm tt", Language);
+        : local.ToString("t", Language);
 
     private static CultureInfo Language => CultureInfo.GetCultureInfo(CultureInfo.CurrentUICulture.Name);
 
