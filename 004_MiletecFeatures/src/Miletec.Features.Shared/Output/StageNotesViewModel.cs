@@ -95,6 +95,7 @@ public sealed partial class StageNotesViewModel : ObservableObject
 
     private void Refresh()
     {
+        OnPropertyChanged(nameof(Text));
         OnPropertyChanged(nameof(IsShowing));
         OnPropertyChanged(nameof(StatusLabel));
         OnPropertyChanged(nameof(CanShow));
