@@ -60,6 +60,9 @@ public sealed partial class BackgroundsViewModel : ObservableObject
     private string? _errorMessage;
     private CancellationTokenSource? _import;
 
+    // Bumped on every item load so a superseded load does not add its rows.
+    private int _itemsLoad;
+
     public BackgroundsViewModel(IBackgroundRepository repository, IMediaStore media, IVideoPosters posters,
         IScreenRepository screens, IDialogService dialogs, IBackgroundDialogs picker, IScreenDesignSignal design,
         ILogger<BackgroundsViewModel> logger)
@@ -580,6 +583,7 @@ public sealed partial class BackgroundsViewModel : ObservableObject
 
     private async Task LoadItemsAsync(BackgroundCategory? category)
     {
+        var load = ++_itemsLoad;
         Items.Clear();
         if (category is null)
         {
@@ -591,6 +595,7 @@ public sealed partial class BackgroundsViewModel : ObservableObject
         {
             var items = await _repository.ListItemsAsync(category.Id, CancellationToken.None)
                 .ConfigureAwait(true);
+            if (load != _itemsLoad) return;
             foreach (var item in items)
             {
                 Items.Add(new BackgroundItemViewModel(item, _media.ResolvePath(item.FileName)));
