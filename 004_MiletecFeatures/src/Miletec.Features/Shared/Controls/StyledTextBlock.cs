@@ -348,6 +348,7 @@ public sealed class StyledTextBlock : FrameworkElement
             foreach (var (character, width) in row)
             {
                 var glyph = Format(character, typeface, fontSize, double.PositiveInfinity);
+                glyph.TextAlignment = TextAlignment.Left;
                 var point = new Point(offsetX, offsetY);
                 if (pen is null)
                 {
