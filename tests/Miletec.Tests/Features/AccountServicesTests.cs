@@ -73,6 +73,15 @@ public sealed class AccountServicesTests
         account.SignOut();
         Assert.Null(details.Name);
         Assert.True((await details.LoadAsync(CancellationToken.None)).IsFailure);
+
+        var leaving = new Account(Session);
+        using var late = new ChurchDetails(leaving, registry, NullLogger<ChurchDetails>.Instance);
+        registry.Pending = new();
+        var asked = late.LoadAsync(CancellationToken.None);
+        leaving.SignOut();
+        registry.Pending.SetResult(Result<string>.Success("Grace Chapel"));
+        await asked;
+        Assert.Null(late.Name);
     }
 
     private static ReleaseInfo Release(DateTimeOffset released) =>
@@ -100,10 +109,12 @@ public sealed class AccountServicesTests
     {
         public AccountSession? AskedFor { get; private set; }
 
+        public TaskCompletionSource<Result<string>>? Pending { get; set; }
+
         public Task<Result<string>> GetNameAsync(AccountSession session, CancellationToken cancellationToken)
         {
             AskedFor = session;
-            return Task.FromResult(Result<string>.Success("Grace Chapel"));
+            return Pending?.Task ?? Task.FromResult(Result<string>.Success("Grace Chapel"));
         }
     }
 

@@ -55,7 +55,7 @@ public sealed class ChurchDetails : IChurchDetails, IDisposable
             return Result<string>.Failure(SignedOut);
         }
         Result<string> result = await _registry.GetNameAsync(session, cancellationToken).ConfigureAwait(true);
-        if (result.IsSuccess)
+        if (result.IsSuccess && _account.IsSignedIn)
         {
             Adopt(result.Value);
         }
