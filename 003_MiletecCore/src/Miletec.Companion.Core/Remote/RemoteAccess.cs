@@ -4,7 +4,7 @@ namespace Miletec.Core.Remote;
 
 /// <summary>
 ///     The session behind the pairing key: the same ten digits keep working until the
-///     tenth wrong guess or the end of their day, whichever comes first (plans/0100.md §13).
+///     tenth wrong guess or the end of their day, whichever comes first.
 /// </summary>
 /// <remarks>
 ///     It is a key and not a password: it buys one thing, the ability to pair, and

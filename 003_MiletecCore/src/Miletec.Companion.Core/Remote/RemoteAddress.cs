@@ -3,8 +3,7 @@ using System.Globalization;
 namespace Miletec.Core.Remote;
 
 /// <summary>
-///     Which address the service answers on, and who counts as a client on it
-///     (plans/0100.md §13.2).
+///     Which address the service answers on, and who counts as a client on it.
 /// </summary>
 /// <remarks>
 ///     Both decisions are about RFC 1918, plus the link-local range. ULA and CGNAT are
@@ -26,7 +25,7 @@ public static partial class RemoteAddress {
 
     /// <summary>
     ///     Whether an address is a home or office LAN — the only thing the endpoint
-    ///     accepts, whatever it is bound to (plans/0100.md §13.2).
+    ///     accepts, whatever it is bound to.
     /// </summary>
     public static bool IsLocalNetwork(string? address) {
         if (!TryParse(address, out var a, out var b, out _, out _)) return false;

@@ -10,7 +10,7 @@ namespace Miletec.Core.Remote;
 ///     Only someone who can see the screen can read it off.
 /// </remarks>
 public static class RemoteKey {
-    /// <summary>How many digits it is to type (plans/0100.md §13).</summary>
+    /// <summary>How many digits it is to type.</summary>
     public const int Digits = 10;
 
     /// <summary>The groups it is shown in, read aloud one at a time.</summary>
@@ -68,7 +68,7 @@ public static class RemoteKey {
     /// </summary>
     public static string? Normalise(string? typed) {
         // Refused on length before anything is walked: this is a pre-authentication
-        // handler, so the boundary does the refusing (plans/0100.md §13.3).
+        // handler, so the boundary does the refusing.
         if (string.IsNullOrEmpty(typed) || typed.Length > 64) return null;
 
         Span<char> digits = stackalloc char[Digits];

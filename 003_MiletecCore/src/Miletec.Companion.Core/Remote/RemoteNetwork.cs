@@ -14,7 +14,7 @@ public sealed record NetworkAdapter(
     IReadOnlyList<string> Addresses
 );
 
-/// <summary>Which address a network is reachable at from the devices on it (plans/0100.md §13.2).</summary>
+/// <summary>Which address a network is reachable at from the devices on it.</summary>
 public static class RemoteNetwork {
     /// <summary>The names that make an adapter count as virtual.</summary>
     private static readonly string[] VpnMarkers = ["WireGuard", "OpenVPN", "Tailscale", "ZeroTier"];
@@ -91,8 +91,8 @@ public static class RemoteNetwork {
         if (candidates.Count == 0)
             return Result<string>.Failure(NoNetwork);
 
-        // Nothing will say *which* of the survivors is the intended LAN adapter
-        // (plans/0100.md §13.2): a gateway wins first, then the kind of adapter, and
+        // Nothing will say *which* of the survivors is the intended LAN adapter:
+        // a gateway wins first, then the kind of adapter, and
         // link-local addresses come last.
         var chosen = candidates
                      .Where(candidate => candidate.Adapter.Trust == NetworkTrust.Private)

@@ -5,10 +5,10 @@ namespace Miletec.Core.Screens;
 
 /// <summary>
 /// One screen of the production, from the Screens catalogue. Free-form data like
-/// a background — a width and height in pixels, nothing renderer-specific (§3.2).
+/// a background — a width and height in pixels, nothing renderer-specific.
 /// A production holds at most five screens, always exactly one of them the
 /// <see cref="ScreenKind.Multiview"/> printed in the input lists, which is fixed
-/// to the whole output and can be neither renamed, moved, nor deleted (§3.2.1).
+/// to the whole output and can be neither renamed, moved, nor deleted.
 /// </summary>
 public sealed record Screen(
     long Id,
@@ -32,12 +32,12 @@ public sealed record Screen(
 }
 
 /// <summary>
-/// The shape rules for screens (§3.2).
+/// The shape rules for screens.
 /// </summary>
 public static class ScreenValidation
 {
     /// <summary>
-    /// A production's full catalogue (§3.2.1): the Multiview plus up to four working
+    /// A production's full catalogue: the Multiview plus up to four working
     /// screens — five in all.
     /// </summary>
     public const int MaxScreens = 5;
@@ -45,8 +45,7 @@ public static class ScreenValidation
     public const int MaxNameLength = 60;
 
     // The canvas is any size from a small control surface up to 8K UHD; the bounds
-    // are the edit box's, and a stored out-of-range size loads clamped, not rejected
-    // (§3.2).
+    // are the edit box's, and a stored out-of-range size loads clamped, not rejected.
     public const int DefaultCanvasWidth = 1920;
     public const int DefaultCanvasHeight = 1080;
     public const int MinCanvasWidth = 320;
@@ -61,16 +60,16 @@ public static class ScreenValidation
     /// <summary>The longest a display id is kept; anything longer is refused, not cut.</summary>
     public const int MaxDisplayIdLength = 256;
 
-    /// <summary>Two screens are never bound to the same monitor (§3.2.2), whatever their kind.</summary>
+    /// <summary>Two screens are never bound to the same monitor, whatever their kind.</summary>
     public static readonly Error DisplayTaken = new(Wordings.ErrorScreenDisplayTakenKind, Wordings.ErrorScreenDisplayTakenMessage);
 
-    /// <summary>A display id is a platform identifier taken as given; something blank or over-long is refused, not stored (§2).</summary>
+    /// <summary>A display id is a platform identifier taken as given; something blank or over-long is refused, not stored.</summary>
     public static readonly Error DisplayInvalid = new(Wordings.ErrorScreenDisplayInvalidKind, Wordings.ErrorScreenDisplayInvalidMessage);
 
-    /// <summary>The Multiview is fixed — there is one, and nothing of it may be changed here (§3.2.1).</summary>
+    /// <summary>The Multiview is fixed — there is one, and nothing of it may be changed here.</summary>
     public static readonly Error MultiviewFixed = new(Wordings.ErrorScreenMultiviewFixedKind, Wordings.ErrorScreenMultiviewFixedMessage);
 
-    /// <summary>A production holds no more than <see cref="MaxScreens"/> screens (§3.2.1).</summary>
+    /// <summary>A production holds no more than <see cref="MaxScreens"/> screens.</summary>
     public static readonly Error LimitReached = new(Wordings.ErrorScreenLimitReachedKind, string.Format(System.Globalization.CultureInfo.CurrentCulture, Wordings.ErrorScreenLimitReachedMessage, MaxScreens));
 
     /// <summary>
@@ -115,7 +114,7 @@ public static class ScreenValidation
 
     /// <summary>
     /// The canvas width a stored figure is actually used at — clamped to the allowed
-    /// range, loading always succeeds (§3.2). The edit box's constraints keep anything
+    /// range, loading always succeeds. The edit box's constraints keep anything
     /// set through the app within it already; this only covers an imported or
     /// hand-edited file.
     /// </summary>
@@ -149,7 +148,7 @@ public static class ScreenValidation
     /// <summary>
     /// Validates a display id. It is a platform identifier — opaque to Miletec — so it is
     /// taken as given apart from trimming the whitespace around it; what the OS calls
-    /// empty or over-long is not stored (§2, §3.2.2).
+    /// empty or over-long is not stored.
     /// </summary>
     public static Result<string> CleanDisplayId(string? displayId)
     {

@@ -4,8 +4,8 @@ using Miletec.Core.Output;
 namespace Miletec.Core.Screens;
 
 /// <summary>
-/// One designed widget on a screen — a text overlay, a clock, an image or a video
-/// (§4.3). Placed by its bounds on the screen, with its own look, optional
+/// One designed widget on a screen — a text overlay, a clock, an image or a video.
+/// Placed by its bounds on the screen, with its own look, optional
 /// background, network output settings and capture devices.
 /// </summary>
 public sealed record ScreenWidget(

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Miletec.Core.Remote;
 
 /// <summary>
-/// The Core-owned DTOs the thin remote exchanges with the operator's own machine — the §10 reading
+/// The Core-owned DTOs the thin remote exchanges with the operator's own machine — the reading
 /// contract, nothing of the engine. They deliberately shadow the <see cref="Content"/> models but are
 /// NOT those models: the gRPC surface owns what leaves this machine, and a change to an engine record
 /// can never become a wire break. Immutable records, because these are the data that cross the network.
@@ -19,7 +19,7 @@ public sealed record RemoteChapter(int Book, string BookName, int Number,
 /// <summary>
 /// The answer to searching for a reference. The remote never coins a boolean once and loses the reason:
 /// <see cref="Ok"/> says a chapter came back, and <see cref="Hint"/> carries why it did not (an unparseable
-/// reference, or the §4.6 shipped-scope refusal for a book or chapter the build does not ship). A refusal
+/// reference, or the shipped-scope refusal for a book or chapter the build does not ship). A refusal
 /// is a normal reply, so a typo never faults the call or kills the room.
 /// </summary>
 public sealed record RemoteFind(bool Ok, string Hint, int Book, int Chapter, int Verse)
@@ -42,7 +42,7 @@ public sealed record RemoteView(RemoteLiveKind Kind, string SourceTitle, int Num
     /// at distance — a hook's whole paragraph fits, and a verse still fits several to a line.</summary>
     public const int MaxSlideText = 400;
 
-    /// <summary>What is on air, trimmed to the wire. It is heap text, copied on every render (§3.1),
+    /// <summary>What is on air, trimmed to the wire. It is heap text, copied on every render,
     /// and the priest's own remote only ever needed to see <em>whether</em> something is on and what it
     /// is — never the whole canon JSON of a 150-verse psalm. Copied, never refetched, so the wire text is
     /// exactly the last answered text minus a tail, and a split pair makes the same cut.</summary>
@@ -58,7 +58,7 @@ public sealed record RemoteView(RemoteLiveKind Kind, string SourceTitle, int Num
 }
 
 /// <summary>
-/// One Bible verse, numbered exactly for display — the §5.7 form.
+/// One Bible verse, numbered exactly for display.
 /// </summary>
 public sealed record RemoteVerse(int Book, int Chapter, int Number,
     string Reference, string Text);
@@ -66,7 +66,7 @@ public sealed record RemoteVerse(int Book, int Chapter, int Number,
 /// <summary>
 /// A verse search's answer: the hits shown (capped, never the whole 35,000-verse set) and how many there
 /// were, so the client can say the list is bounded rather than silently presenting a prefix as complete
-/// (§5.6) — the full set is reopening with a narrower term, not scrolling a phone.
+/// — the full set is reopening with a narrower term, not scrolling a phone.
 /// </summary>
 public sealed record RemoteVerses(IReadOnlyList<RemoteVerse> Hits, int Total)
 {

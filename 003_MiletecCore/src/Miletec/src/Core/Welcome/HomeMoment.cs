@@ -3,7 +3,7 @@ namespace Miletec.Core.Welcome;
 /// <summary>
 /// How Miletec greets you, and the available-at-the-door notes Home shows - pure, so the welcome is
 /// decided the same way every time rather than by whoever wrote the screen. Local clock
-/// throughout, none of the stored times (<c>AGENTS.md</c> 5.4).
+/// throughout, none of the stored times.
 /// </summary>
 public static class HomeMoment
 {
