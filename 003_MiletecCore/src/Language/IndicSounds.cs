@@ -11,7 +11,7 @@ public static partial class IndicSounds
     private readonly record struct SoundLetter(string Consonants, int Count, string Vowel, bool Inherent, bool Nasal);
 
     /// <summary>One script's pending reading, in writing order.</summary>
-    private sealed class SoundRing
+    private sealed class SoundRun
     {
         private readonly List<SoundLetter> letters = [];
         private readonly StringBuilder consonants = new();
@@ -99,7 +99,7 @@ public static partial class IndicSounds
 
         public string For(SoundForm form)
         {
-            string[] vowels = [.. letters.Select((ring) => ring.Vowel)];
+            string[] vowels = [.. letters.Select((letter) => letter.Vowel)];
 
             if (Script == IndicScript.Devanagari) Strip(vowels, form);
 
@@ -107,9 +107,9 @@ public static partial class IndicSounds
 
             for (int position = 0; position < letters.Count; position++)
             {
-                SoundLetter ring = letters[position];
+                SoundLetter letter = letters[position];
 
-                builder.Append(ring.Nasal ? Mak(position) : ring.Consonants);
+                builder.Append(letter.Nasal ? AnusvaraAt(position) : letter.Consonants);
                 builder.Append(vowels[position]);
             }
 
@@ -124,7 +124,7 @@ public static partial class IndicSounds
         {
             int final  = letters.Count - 1;
 
-            if (final >= 1 && Drop(final) && RestMade(vowels, final) && !this.Prec(vowels, final)) vowels[final] = string.Empty;
+            if (final >= 1 && Drop(final) && SoundsBefore(vowels, final) && !this.GlideKeepsVowel(vowels, final)) vowels[final] = string.Empty;
 
             if (form != SoundForm.Spoken) return;
 
@@ -137,30 +137,30 @@ public static partial class IndicSounds
         private bool Drop(int position) => letters[position].Inherent && letters[position].Count == 1;
 
         /// <summary>Whether anything before this letter sounds.</summary>
-        private static bool RestMade(string[] vowels, int reg)
+        private static bool SoundsBefore(string[] vowels, int position)
         {
-            for (int position = 0; position < reg; position++) if (vowels[position].Length > 0) return true;
+            for (int before = 0; before < position; before++) if (vowels[before].Length > 0) return true;
 
             return false;
         }
 
         /// <summary>A final glide keeps its vowel after the vowel i or u.</summary>
-        private bool Prec(string[] vowels, int reg)
+        private bool GlideKeepsVowel(string[] vowels, int position)
         {
-            bool full = letters[reg].Consonants == SoundClasses.Glide;
+            bool keeps = letters[position].Consonants == SoundClasses.Glide;
 
-            if (full)
+            if (keeps)
             {
-                string following = vowels[reg - 1];
+                string previous = vowels[position - 1];
 
-                full = following == SoundClasses.VowelI || following == SoundClasses.VowelU;
+                keeps = previous == SoundClasses.VowelI || previous == SoundClasses.VowelU;
             }
 
-            return full;
+            return keeps;
         }
 
         /// <summary>What the anusvara is read as: the labial nasal in Malayalam and before <c>m</c> or <c>p</c>, otherwise the coronal one; at the end, the coronal one only in Devanagari.</summary>
-        private string Mak(int position)
+        private string AnusvaraAt(int position)
         {
             if (Script == IndicScript.Malayalam) return SoundClasses.LabialNasal;
 
@@ -175,9 +175,9 @@ public static partial class IndicSounds
             return Script == IndicScript.Devanagari ? SoundClasses.CoronalNasal : SoundClasses.LabialNasal;
         }
 
-        private void Closed(string vowel, bool sign)
+        private void Closed(string vowel, bool inherent)
         {
-            letters.Add(new SoundLetter(IndicScripts.Rewrite(consonants.ToString(), Script), consonantCount, vowel, sign, false));
+            letters.Add(new SoundLetter(IndicScripts.Rewrite(consonants.ToString(), Script), consonantCount, vowel, inherent, false));
             consonants.Clear();
             consonantCount = 0;
             hasLetter = false;

@@ -38,9 +38,9 @@ internal static class IndicScripts
     {
         int code = character - BlockStart(script);
 
-        (IndicRole, string)? shared = Shared(code, script);
+        (IndicRole, string)? specific = ScriptSpecific(code, script);
 
-        if (shared is { } found) return found;
+        if (specific is { } found) return found;
 
         return code switch
         {
@@ -73,7 +73,7 @@ internal static class IndicScripts
     }
 
     /// <summary>The letters one script reads differently from the shared layout.</summary>
-    private static (IndicRole Role, string Sound)? Shared(int code, IndicScript script) => (script, code) switch
+    private static (IndicRole Role, string Sound)? ScriptSpecific(int code, IndicScript script) => (script, code) switch
     {
         (IndicScript.Tamil, 2) => (IndicRole.Silent, string.Empty),
 

@@ -29,7 +29,7 @@ public static partial class IndicSounds
     {
         StringBuilder reading = new();
 
-        Script(text, (ring) => Append(reading, ring.For(form)));
+        Script(text, (run) => Append(reading, run.For(form)));
 
         return reading.ToString();
     }
@@ -42,14 +42,14 @@ public static partial class IndicSounds
     {
         StringBuilder reading = new();
 
-        IndicSounds.Script(text, (ring) =>
+        IndicSounds.Script(text, (run) =>
         {
-            string spoken = ring.For(SoundForm.Spoken);
+            string spoken = run.For(SoundForm.Spoken);
             Append(reading, spoken);
 
-            if (ring.Script is IndicScript.Devanagari)
+            if (run.Script is IndicScript.Devanagari)
             {
-                string spelled = ring.For(SoundForm.Spelled);
+                string spelled = run.For(SoundForm.Spelled);
 
                 if (spelled is not null && spelled != spoken) Append(reading, spelled);
             }
@@ -62,28 +62,28 @@ public static partial class IndicSounds
     /// Separates the scripts, classes each one's letters and hands the caller each finished run
     /// of one script.
     /// </summary>
-    private static void Script(string text, Action<SoundRing> sounded)
+    private static void Script(string text, Action<SoundRun> sounded)
     {
         if (string.IsNullOrEmpty(text)) return;
 
-        SoundRing rung = new();
+        SoundRun run = new();
 
         string input = Composed(text);
         for (int unit = 0; unit < input.Length; unit++)
         {
             char code = input[unit];
 
-            if (IndicScripts.Invisible(code) && rung.Script != IndicScript.None)
+            if (IndicScripts.Invisible(code) && run.Script != IndicScript.None)
             {
-                rung.Join(code);
+                run.Join(code);
                 continue;
             }
 
             IndicScript script = IndicScripts.Of(code);
 
-            if (script != rung.Script && rung.Script != IndicScript.None)
+            if (script != run.Script && run.Script != IndicScript.None)
             {
-                Finish(rung, sounded);
+                Finish(run, sounded);
             }
 
             if (script is IndicScript.None)
@@ -91,38 +91,38 @@ public static partial class IndicSounds
                 continue;
             }
 
-            rung.Script = script;
+            run.Script = script;
 
             (IndicRole role, string sound) = IndicScripts.Classify(code, script);
 
             switch (role)
             {
-                case IndicRole.LetterWithVowelA: rung.Letter(sound); break;
-                case IndicRole.LetterWritesVowel: rung.WritesVowel(sound); break;
-                case IndicRole.VowelSign: rung.Vowel(sound); break;
-                case IndicRole.Virama: rung.Virama(); break;
-                case IndicRole.NasalSign: rung.Nasal(); break;
-                case IndicRole.Visarga or IndicRole.Chillu: rung.Bare(sound); break;
+                case IndicRole.LetterWithVowelA: run.Letter(sound); break;
+                case IndicRole.LetterWritesVowel: run.WritesVowel(sound); break;
+                case IndicRole.VowelSign: run.Vowel(sound); break;
+                case IndicRole.Virama: run.Virama(); break;
+                case IndicRole.NasalSign: run.Nasal(); break;
+                case IndicRole.Visarga or IndicRole.Chillu: run.Bare(sound); break;
                 case IndicRole.DeadConsonant:
-                    rung.Letter(sound);
-                    rung.Virama();
+                    run.Letter(sound);
+                    run.Virama();
                     break;
                 case IndicRole.Break:
-                    Finish(rung, sounded);
+                    Finish(run, sounded);
                     break;
             }
         }
 
-        Finish(rung, sounded);
+        Finish(run, sounded);
     }
 
-    private static void Finish(SoundRing rung, Action<SoundRing> sounded)
+    private static void Finish(SoundRun run, Action<SoundRun> sounded)
     {
-        if (rung.Script == IndicScript.None) return;
+        if (run.Script == IndicScript.None) return;
 
-        rung.Settle();
-        sounded(rung);
-        rung.Clear();
+        run.Settle();
+        sounded(run);
+        run.Clear();
     }
 
     /// <summary>The input cut to <see cref="MaxInputLength"/> and brought to canonical composition.</summary>
@@ -164,11 +164,11 @@ public static partial class IndicSounds
     /// </summary>
     private static string Folded(string letter)
     {
-        string rule = letter.Replace(SoundClasses.DisplayFold, SoundClasses.VowelAi, StringComparison.Ordinal);
+        string folded = letter.Replace(SoundClasses.DisplayFold, SoundClasses.VowelAi, StringComparison.Ordinal);
 
-        StringBuilder sounded = new(rule.Length);
+        StringBuilder sounded = new(folded.Length);
 
-        foreach (char code in rule)
+        foreach (char code in folded)
         {
             if (sounded.Length == 0 || sounded[^1] != code) sounded.Append(code);
         }
