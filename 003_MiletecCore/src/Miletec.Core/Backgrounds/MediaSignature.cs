@@ -85,8 +85,7 @@ public static class MediaSignature
     /// <summary>Whether the bytes say the file is the kind the name claims.</summary>
     public static bool Matches(ReadOnlySpan<byte> header, BackgroundKind claimed)
     {
-        BackgroundKind? detected = Detect(header);
-        return detected is BackgroundKind kind && kind == claimed;
+        return Detect(header) is BackgroundKind kind && kind == claimed;
     }
 
     private static bool StartsWith(ReadOnlySpan<byte> value, byte[] signature)

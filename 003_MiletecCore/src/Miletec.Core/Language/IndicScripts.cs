@@ -110,14 +110,12 @@ internal static class IndicScripts
 
         string mapped = letter.Replace(SoundClasses.ClusterFrom, SoundClasses.ClusterTo, StringComparison.Ordinal);
 
-        string evaluate = script switch
+        mapped = script switch
         {
             IndicScript.Tamil => mapped.Replace(SoundClasses.FirstFold, SoundClasses.TamilFirstFold, StringComparison.Ordinal).Replace(SoundClasses.SecondFold, SoundClasses.TamilSecondFold, StringComparison.Ordinal),
             IndicScript.Malayalam => mapped.Replace(SoundClasses.FirstFold, SoundClasses.Coronal, StringComparison.Ordinal).Replace(SoundClasses.SecondFold, SoundClasses.MalayalamSecondFold, StringComparison.Ordinal),
             _ => mapped,  // Devanagari, Telugu, Kannada: no language-specific rule
         };
-
-        mapped = evaluate;
 
         return mapped.Replace(NasalMark, 'n').Replace(RhoticMark, 'r');
     }

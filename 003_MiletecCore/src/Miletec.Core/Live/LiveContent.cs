@@ -98,9 +98,7 @@ public sealed record LiveContent
     /// <summary>The rendered text of one widget, reading the fields the element points at.</summary>
     public string TextFor(WidgetKind kind, System.Collections.Generic.IReadOnlyCollection<WidgetKind> onScreen)
     {
-        string rendered = Render(kind, onScreen);
-
-        return TextBounds.Cut(rendered, 4000);
+        return TextBounds.Cut(Render(kind, onScreen), 4000);
     }
 
     private string Render(WidgetKind kind, System.Collections.Generic.IReadOnlyCollection<WidgetKind> onScreen)

@@ -52,9 +52,7 @@ public static class MediaLibrarySignature
     /// </remarks>
     public static bool Matches(ReadOnlySpan<byte> header, MediaKind claimed)
     {
-        var detected = Detect(header);
-
-        return detected == claimed;
+        return Detect(header) == claimed;
     }
 
     /// <summary>

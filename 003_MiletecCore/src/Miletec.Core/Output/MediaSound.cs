@@ -26,8 +26,7 @@ public static class MediaSound
     public static bool Sends(IEnumerable<ScreenWidget> widgets)
     {
         ArgumentNullException.ThrowIfNull(widgets);
-        var list = new List<ScreenWidget>(widgets);
-        IReadOnlyList<ScreenWidget> drawn = list;
+        IReadOnlyList<ScreenWidget> drawn = new List<ScreenWidget>(widgets);
 
         return drawn.Any(c =>
                    c.Kind == WidgetKind.NdiOutput && c.NdiMediaAudio) &&
@@ -50,8 +49,7 @@ public static class MediaSound
     public static string MeterKey(long screenId, IEnumerable<ScreenWidget> widgets)
     {
         ArgumentNullException.ThrowIfNull(widgets);
-        var list = new List<ScreenWidget>(widgets);
-        IReadOnlyList<ScreenWidget> drawn = list;
+        IReadOnlyList<ScreenWidget> drawn = new List<ScreenWidget>(widgets);
 
         return drawn.Any(c =>
                    c.Kind == WidgetKind.NdiOutput && c.NdiEnabled) || !Plays(drawn)

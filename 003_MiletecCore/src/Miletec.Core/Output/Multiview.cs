@@ -156,7 +156,7 @@ public static class Multiview
     {
         ArgumentNullException.ThrowIfNull(widget);
 
-        var scaled = widget with
+        return widget with
         {
             X = left + (int)System.Math.Round(widget.X * scale),
             Y = top + (int)System.Math.Round(widget.Y * scale),
@@ -177,8 +177,6 @@ public static class Multiview
                 }
                 : null,
         };
-
-        return scaled;
     }
 
     private static OutputWidget Label(string name, WidgetRect cell) => new(
