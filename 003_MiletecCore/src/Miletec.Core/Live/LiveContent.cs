@@ -98,7 +98,7 @@ public sealed record LiveContent
     /// <summary>The rendered text of one widget, reading the fields the element points at.</summary>
     public string TextFor(WidgetKind kind, System.Collections.Generic.IReadOnlyCollection<WidgetKind> onScreen)
     {
-        return TextBounds.Cut(Render(kind, onScreen), 4000);
+        return TextBounds.Cut(Render(kind, onScreen), TextBounds.MaxLiveText);
     }
 
     private string Render(WidgetKind kind, System.Collections.Generic.IReadOnlyCollection<WidgetKind> onScreen)

@@ -33,10 +33,10 @@ public sealed record WidgetStyle(
     double LetterSpacing,
     WidgetTextAlignment Alignment,
     double FontSize = WidgetStyle.FitFontSize,
-    double PaddingTop = 24,
-    double PaddingRight = 24,
-    double PaddingBottom = 24,
-    double PaddingLeft = 24,
+    double PaddingTop = WidgetStyle.DefaultPadding,
+    double PaddingRight = WidgetStyle.DefaultPadding,
+    double PaddingBottom = WidgetStyle.DefaultPadding,
+    double PaddingLeft = WidgetStyle.DefaultPadding,
     double OutlineWidth = WidgetStyle.DefaultOutlineWidth)
 {
     /// <summary>Default outline stroke width, in pixels.</summary>

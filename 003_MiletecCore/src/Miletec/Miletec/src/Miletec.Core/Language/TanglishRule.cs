@@ -7,7 +7,7 @@ namespace Miletec.Core.Language;
 public readonly record struct TanglishRule(string Typed, string Tamil)
 {
     /// <summary>Whether the rule writes its Tamil letter where an English-written word starts.</summary>
-    public bool AtWordStart => Typed.StartsWith('^');
+    public bool AtWordStart => Typed.StartsWith(TanglishTable.WordStart);
 
     /// <summary>The typed letters without the mark for a word's beginning.</summary>
     public string Letters => AtWordStart ? Typed[1..] : Typed;

@@ -343,14 +343,14 @@ public sealed class TanglishTable
     {
         if (fed)
         {
-            output.Append('்');
+            output.Append(TamilLetters.Pulli);
             fed = false;
         }
     }
 
     private static bool TypedSide(string value)
     {
-        string letters = value.StartsWith('^') ? value[1..] : value;
+        string letters = value.StartsWith(WordStart) ? value[1..] : value;
         int count = letters.Length;
 
         return count is >= 1 and <= MaxTypedLetters && HasOnlyLetters(letters);
