@@ -96,7 +96,7 @@ public static class QrCode
     /// </summary>
     private static int DataCodewords(int version)
     {
-        return (Blocks(version) * 8 - 4 - CountBits(version)) / 8;
+        return (TotalDataCodewords(version) * 8 - 4 - CountBits(version)) / 8;
     }
 
     /// <summary>
@@ -112,10 +112,10 @@ public static class QrCode
     /// The symbol's data codewords, summed over its block groups in
     /// <see cref="BlockLayouts"/>.
     /// </summary>
-    private static int Blocks(int version)
+    private static int TotalDataCodewords(int version)
     {
-        var format = BlockLayouts[version - 1];
-        return (format[1] * format[2]) + (format[3] * format[4]);
+        var layout = BlockLayouts[version - 1];
+        return (layout[1] * layout[2]) + (layout[3] * layout[4]);
     }
 
     /// <summary>
@@ -125,7 +125,7 @@ public static class QrCode
     /// </summary>
     private static byte[] PadData(int version, byte[] data)
     {
-        var capacity = Blocks(version);
+        var capacity = TotalDataCodewords(version);
         var writer = new BitWriter(capacity);
 
         writer.Write(0b0100, 4);
@@ -157,8 +157,8 @@ public static class QrCode
     /// </summary>
     private static byte[] Interleave(int version, byte[] data)
     {
-        var format = BlockLayouts[version - 1];
-        var errorCodewords = format[0];
+        var layout = BlockLayouts[version - 1];
+        var errorCodewords = layout[0];
 
         var blockData = new List<byte[]>();
         var blockCheck = new List<byte[]>();
@@ -167,8 +167,8 @@ public static class QrCode
 
         for (var group = 0; group < 2; group++)
         {
-            var blocks = format[1 + (group * 2)];
-            var size = format[2 + (group * 2)];
+            var blocks = layout[1 + (group * 2)];
+            var size = layout[2 + (group * 2)];
 
             for (var index = 0; index < blocks; index++)
             {
