@@ -17,7 +17,7 @@ public static class SceneBuilder
 		ArgumentNullException.ThrowIfNull(content);
 
 		if (!sending)
-			return TheStandby(screen, standbyPath, transparent) with { Meter = MeterKeys.Screen(screen.Id) };
+			return Standby(screen, standbyPath, transparent) with { Meter = MeterKeys.Screen(screen.Id) };
 
 		var drawn = new List<OutputWidget>();
 		var kinds = widgets.Select(w => w.Kind).ToArray();
@@ -38,7 +38,7 @@ public static class SceneBuilder
 		{
 			if (!WidgetCatalog.IsDrawn(it.Kind)) continue;
 
-			var caption = WidgetCatalog.IsMedia(it.Kind);
+			var isMedia = WidgetCatalog.IsMedia(it.Kind);
 			// Fitted inside the safe area so nothing falls off the edge.
 			var style = SafeArea.Apply(it.Style.Normalize(), it.Bounds, screen.CanvasWidth, screen.CanvasHeight, screen.SafeMargin);
 
@@ -47,7 +47,7 @@ public static class SceneBuilder
 				: null;
 
 			OutputPlayer? player = null;
-			if (caption && showingMedia && live is not null)
+			if (isMedia && showingMedia && live is not null)
 			{
 				if (live.Kind == MediaKind.Video)
 					player = new OutputPlayer(Fit(it.BackgroundFit));
@@ -82,7 +82,7 @@ public static class SceneBuilder
 	}
 
 	/// <summary>The auditioned file on its own when there is one; otherwise blank - the same look as when nothing is on air.</summary>
-	private static OutputScene TheStandby(Screen screen, string? standbyPath, bool transparent)
+	private static OutputScene Standby(Screen screen, string? standbyPath, bool transparent)
 	{
 		if (string.IsNullOrEmpty(standbyPath))
 			return new OutputScene(screen.CanvasWidth, screen.CanvasHeight, Array.Empty<OutputWidget>(), transparent, string.Empty, false, string.Empty);
