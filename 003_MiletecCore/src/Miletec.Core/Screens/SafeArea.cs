@@ -74,18 +74,18 @@ public static class SafeArea
     }
 
     /// <summary>One axis of <see cref="Apply"/>: the padding that moves the content edges
-    /// <c>start + padLow</c> and <c>end - padHigh</c> to the zone edges <paramref name="desired"/>
-    /// and <paramref name="opposingBudget"/>, scaled down so the two together take at most half
+    /// <c>start + padLow</c> and <c>end - padHigh</c> to the zone edges <paramref name="zoneStart"/>
+    /// and <paramref name="zoneEnd"/>, scaled down so the two together take at most half
     /// of the content span.</summary>
     private static (double Low, double High) Pull(double start, double end,
-        double padLow, double padHigh, double desired, double opposingBudget)
+        double padLow, double padHigh, double zoneStart, double zoneEnd)
     {
         double low = start + padLow;
         double high = end - padHigh;
         double span = high - low;
         if (span <= 0) return (padLow, padHigh);    // nothing to show - change nothing
-        double towardStart = Math.Max(0, desired - low);
-        double towardEnd = Math.Max(0, high - opposingBudget);
+        double towardStart = Math.Max(0, zoneStart - low);
+        double towardEnd = Math.Max(0, high - zoneEnd);
         double total = towardStart + towardEnd;
         if (total <= 0) return (padLow, padHigh);
         double scale = Math.Min(total, span * OpposingPadReserve) / total;
