@@ -111,7 +111,7 @@ public sealed class BibleWordIndex
         int[] matched = new int[verses.Length];
         for (int w = 0; w < searched.Count; w++)
         {
-            (int start, int end) = range(searched[w]);
+            (int start, int end) = PrefixRange(searched[w]);
             for (int i = start; i < end; i++)
             {
                 foreach (int verse in byWord[i])
@@ -193,7 +193,7 @@ public sealed class BibleWordIndex
     }
 
     // The run of indexed words that begin with the prefix.
-    (int Start, int End) range(string prefix)
+    (int Start, int End) PrefixRange(string prefix)
     {
         int lo = FirstAtLeast(prefix);
         int hi = lo;

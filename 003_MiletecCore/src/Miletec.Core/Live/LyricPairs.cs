@@ -59,9 +59,9 @@ public static class LyricPairs
             return string.Empty;
         }
 
-        int take = Clamp(pair, text) * LinesPerPair;
+        int skip = Clamp(pair, text) * LinesPerPair;
 
-        return string.Join('\n', lines.Skip(take).Take(LinesPerPair));
+        return string.Join('\n', lines.Skip(skip).Take(LinesPerPair));
     }
 
     /// <summary>The pair index pulled back into range. Zero for a lineless slide.</summary>

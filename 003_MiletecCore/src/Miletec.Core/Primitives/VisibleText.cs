@@ -16,7 +16,7 @@ public static class VisibleText
     /// <summary>
     /// The full stops that become a plain dot when text is read for searching.
     /// </summary>
-    private static readonly SearchValues<char> subtitleStops = SearchValues.Create(['。', '｡']);
+    private static readonly SearchValues<char> fullStops = SearchValues.Create(['。', '｡']);
 
     /// <summary>
     /// The text on a single line: cleaned, with each run of whitespace and each line break written as one space.
@@ -52,7 +52,7 @@ public static class VisibleText
         // Joiners change how a word is drawn, not what it says.
         string normalised = Normalised(Filtered(text, '\n').Replace(NotJoiner.ToString(), string.Empty, StringComparison.Ordinal)
             .Replace(Joiner.ToString(), string.Empty, StringComparison.Ordinal), NormalizationForm.FormKC);
-        if (normalised.AsSpan().IndexOfAny(subtitleStops) < 0)
+        if (normalised.AsSpan().IndexOfAny(fullStops) < 0)
         {
             return normalised;
         }
@@ -60,7 +60,7 @@ public static class VisibleText
         var shown = new StringBuilder(normalised);
         for (int i = 0; i < shown.Length; i++)
         {
-            if (subtitleStops.Contains(shown[i]))
+            if (fullStops.Contains(shown[i]))
             {
                 shown[i] = '.';
             }

@@ -122,9 +122,9 @@ public static class LyricPaste
     /// </summary>
     private static PastedSong Title(string lyrics)
     {
-        var line = lyrics.IndexOf('\n');
-        var whole = line < 0 ? lyrics : lyrics[..line];
-        var rest = line < 0 ? string.Empty : lyrics[(line + 1)..].Trim('\n');
+        var lineEnd = lyrics.IndexOf('\n');
+        var whole = lineEnd < 0 ? lyrics : lyrics[..lineEnd];
+        var rest = lineEnd < 0 ? string.Empty : lyrics[(lineEnd + 1)..].Trim('\n');
 
         if (whole.Length > MaxTitleLength)
         {
