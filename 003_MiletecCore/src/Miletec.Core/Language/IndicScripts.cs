@@ -38,9 +38,9 @@ internal static class IndicScripts
     {
         int code = character - BlockStart(script);
 
-        (IndicRole, string)? shared = Shared(code, script);
+        (IndicRole, string)? specific = ScriptSpecific(code, script);
 
-        if (shared is { } found) return found;
+        if (specific is { } found) return found;
 
         return code switch
         {
@@ -73,7 +73,7 @@ internal static class IndicScripts
     }
 
     /// <summary>The letters one script reads differently from the shared layout.</summary>
-    private static (IndicRole Role, string Sound)? Shared(int code, IndicScript script) => (script, code) switch
+    private static (IndicRole Role, string Sound)? ScriptSpecific(int code, IndicScript script) => (script, code) switch
     {
         (IndicScript.Tamil, 2) => (IndicRole.Silent, string.Empty),
 
@@ -110,14 +110,12 @@ internal static class IndicScripts
 
         string mapped = letter.Replace(SoundClasses.ClusterFrom, SoundClasses.ClusterTo, StringComparison.Ordinal);
 
-        string evaluate = script switch
+        mapped = script switch
         {
             IndicScript.Tamil => mapped.Replace(SoundClasses.FirstFold, SoundClasses.TamilFirstFold, StringComparison.Ordinal).Replace(SoundClasses.SecondFold, SoundClasses.TamilSecondFold, StringComparison.Ordinal),
             IndicScript.Malayalam => mapped.Replace(SoundClasses.FirstFold, SoundClasses.Coronal, StringComparison.Ordinal).Replace(SoundClasses.SecondFold, SoundClasses.MalayalamSecondFold, StringComparison.Ordinal),
             _ => mapped,  // Devanagari, Telugu, Kannada: no language-specific rule
         };
-
-        mapped = evaluate;
 
         return mapped.Replace(NasalMark, 'n').Replace(RhoticMark, 'r');
     }
