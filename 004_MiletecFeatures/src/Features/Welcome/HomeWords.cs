@@ -7,7 +7,7 @@ using Text = Miletec.Features.Shared.Localization.Text;
 namespace Miletec.Features.Welcome;
 
 /// <summary>
-/// The words the home page shows, chosen by where the day stands (#211).
+/// The words the home page shows, chosen by where the day stands.
 ///
 /// The thinking is the platform's <see cref="HomeMoment" />; this names
 /// their places in the interface's own language, and writes the date and

@@ -9,13 +9,13 @@ using Text = Miletec.Features.Shared.Localization.Text;
 namespace Miletec.Features.Welcome;
 
 /// <summary>
-/// A building's front door and its greeting (#211). Open it and there a
+/// A building's front door and its greeting. Open it and there a
 /// member is expected, by name, with the time of day set down plainly
 /// beside it; the other buildings — and everything Sunday has in them —
 /// sit behind <c>Next</c>.
 ///
 /// There is no service in this module: it asks the platform what the
-/// building has set down for its church's name (#210) and the clock, and
+/// building has set down for its church's name and the clock, and
 /// writes nothing to either.
 ///
 /// Its section stands at position 0, before every section that follows,

@@ -7,9 +7,9 @@ namespace Miletec.Features.Welcome;
 /// behind it is read.
 ///
 /// This view asks the platform only what it is built to tell: the church's
-/// name as the building records it (#210), and the clock. A name the
+/// name as the building records it, and the clock. A name the
 /// building has never set down simply does not appear — that is still
-/// the page (#211), and it is also how a building that stated it will not
+/// the page, and it is also how a building that stated it will not
 /// tell it appears, after a restart.
 /// </summary>
 public partial class WelcomeView : UserControl

@@ -14,12 +14,12 @@ using Text = Miletec.Features.Shared.Localization.Text;
 namespace Miletec.Features.Welcome;
 
 /// <summary>
-/// The home page (#211): who is expected, and the time of day — no more
+/// The home page: who is expected, and the time of day — no more
 /// than that, and plainly — above the rest of the workspace.
 ///
 /// Both reads happen while the page is shown, through the platform's
 /// contracts: the church's name is what the building has set down for it
-/// (<see cref="IChurchDetails" />, #210), and the time is the platform's
+/// (<see cref="IChurchDetails" />), and the time is the platform's
 /// clock converted to the user's own time zone. Nothing is stored, and
 /// nothing is the page's business.
 ///
@@ -30,8 +30,8 @@ namespace Miletec.Features.Welcome;
 /// building will not tell cannot appear here, and none of this module's
 /// code is who decides.
 ///
-/// The two are read apart, and the clock does not wait for either
-/// (REVIEW.md item 17). A name that cannot be loaded must not stop the
+/// The two are read apart, and the clock does not wait for either.
+/// A name that cannot be loaded must not stop the
 /// clock: the building will not tell it to a member signed out, so the
 /// slot stays empty for the length of that sign-in.
 /// </summary>
@@ -58,8 +58,8 @@ public sealed partial class WelcomeViewModel : ObservableObject, IDisposable
     private string _tagline = Text.Get("Home_Tagline");
 
     /// <summary>
-    /// The working instruction, in the tagline's place once a song is open
-    /// (#234). The sentence belongs to the practice surface and is wired by
+    /// The working instruction, in the tagline's place once a song is open.
+    /// The sentence belongs to the practice surface and is wired by
     /// it; the home page calls it nothing of its own.
     /// </summary>
     [ObservableProperty]
@@ -116,14 +116,14 @@ public sealed partial class WelcomeViewModel : ObservableObject, IDisposable
         // Whatever name the building has already told is shown at once.
         ShowChurch();
 
-        // A save lands where this page is already open (#210's contract);
+        // A save lands where this page is already open;
         // an event that fires from off the page's thread is posted there.
         _church.Changed += OnChurchChanged;
 
         WelcomeLog.Initialised(_logger, StartedAtUtc);
     }
 
-    /// <summary>When the home page was opened — its lifetime can be read (item 4).</summary>
+    /// <summary>When the home page was opened — its lifetime can be read.</summary>
     public DateTimeOffset StartedAtUtc { get; }
 
     /// <summary>True when the building has set down a name to welcome.</summary>
@@ -131,7 +131,7 @@ public sealed partial class WelcomeViewModel : ObservableObject, IDisposable
 
     /// <summary>
     /// Writes what the clock says today, converted to the user's own time
-    /// zone (item 16) — the page's words are built where they are shown.
+    /// zone — the page's words are built where they are shown.
     /// </summary>
     public void Refresh()
     {
