@@ -150,7 +150,7 @@ public sealed partial class BackgroundsViewModel : ObservableObject
         {
             var name =
                 _dialogs.RequestText(Text.Get("Common_NewCategory"), Text.Get("Common_CategoryName"),
-                    Text.Get("Common_Create"), maxLength: 60);
+                    Text.Get("Common_Create"), maxLength: BackgroundValidation.MaxNameLength);
             if (name is null) return;
 
             var created = await _repository.CreateCategoryAsync(name, cancellationToken).ConfigureAwait(true);
@@ -184,7 +184,7 @@ public sealed partial class BackgroundsViewModel : ObservableObject
             if (category is null) return;
 
             var name = _dialogs.RequestText(Text.Get("Common_RenameCategory"), Text.Get("Common_CategoryName"),
-                Text.Get("Common_Save"), category.Name, 60);
+                Text.Get("Common_Save"), category.Name, BackgroundValidation.MaxNameLength);
             if (name is null) return;
 
             var result = await _repository.RenameCategoryAsync(category.Id, name, cancellationToken)
@@ -268,7 +268,7 @@ public sealed partial class BackgroundsViewModel : ObservableObject
 
             // An oversized selection is refused up front; a file that cannot be added comes
             // back on its own, so the rest of a long import is not thrown away over one file.
-            if (chosen.Count > 100)
+            if (chosen.Count > BackgroundValidation.MaxFilesPerImport)
             {
                 StatusMessage = null;
                 ErrorMessage = ErrorText.For(BackgroundValidation.TooManyFiles);
@@ -307,7 +307,7 @@ public sealed partial class BackgroundsViewModel : ObservableObject
                 ? Text.Get("Bg_Importing")
                 : Text.Format("Bg_ImportingCount", chosen.Count);
 
-            var room = Math.Max(0, 2000 - category.ItemCount);
+            var room = Math.Max(0, BackgroundValidation.MaxItemsPerCategory - category.ItemCount);
             var added = 0;
             var refused = 0;
             var stopped = false;
@@ -620,21 +620,21 @@ public sealed partial class BackgroundsViewModel : ObservableObject
     private async Task ShowPicturesAsync(long categoryId)
     {
         foreach (var item in Items
-                     .Where(on => !on.IsVideo && !on.IsMissing && on.Thumbnail is null)
+                     .Where(card => !card.IsVideo && !card.IsMissing && card.Thumbnail is null)
                      .ToList())
         {
             if (SelectedCategory?.Id != categoryId) return;
 
             // Decoded small and within bounds through the shared picture decoder.
             var preview = await Shared.Media.PictureDecoder
-                .DecodeAsync(item.Path, 320, 320, 16384, 64_000_000L, BitmapCreateOptions.None)
+                .DecodeAsync(item.Path, 320, 320, BackgroundValidation.MaxImageSide, BackgroundValidation.MaxImagePixels, BitmapCreateOptions.None)
                 .ConfigureAwait(true);
             if (SelectedCategory?.Id == categoryId) item.Thumbnail = preview;
         }
 
         // Pruned to the shown category so the cache cannot keep a poster for every video
         // ever opened.
-        var shown = Items.Select(to => to.FileName).ToHashSet();
+        var shown = Items.Select(card => card.FileName).ToHashSet();
         foreach (var name in _pictures.Keys.Where(name => !shown.Contains(name)).ToList())
             _pictures.Remove(name);
 

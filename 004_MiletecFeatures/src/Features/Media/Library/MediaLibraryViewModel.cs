@@ -145,7 +145,7 @@ public sealed partial class MediaLibraryViewModel : ObservableObject, IDisposabl
         if (!_categoryId.HasValue || IsSearching || IsImporting || paths.Count == 0) return;
 
         var categoryId = _categoryId.Value;
-        if (paths.Count > 100)
+        if (paths.Count > MediaLibraryRules.MaxFilesPerImport)
         {
             Status = ErrorText.For(MediaLibraryRules.TooManyFiles);
             return;
