@@ -178,7 +178,7 @@ public sealed partial class ScreensViewModel : ObservableObject
 
     /// <summary>"4 of 5.": how many screens there are, measured against how many the
     /// application will keep.</summary>
-    public string CountLabel => Text.Format("Common_CountOf", Items.Count(screen => !screen.IsMultiview), 5);
+    public string CountLabel => Text.Format("Common_CountOf", Items.Count(screen => !screen.IsMultiview), ScreenValidation.MaxScreens);
 
     /// <summary>Runs once when the host's dialog opens, rather than awaiting from it -
     /// an awaited command reports back to the control that fired it and has that control
@@ -204,7 +204,7 @@ public sealed partial class ScreensViewModel : ObservableObject
                 label: Text.Get("Screens_NameLabel"),
                 saveLabel: Text.Get("Screens_Add"),
                 initialValue: null,
-                maxLength: 60);
+                maxLength: ScreenValidation.MaxNameLength);
             if (name is null)
             {
                 return;
@@ -367,19 +367,19 @@ public sealed partial class ScreensViewModel : ObservableObject
         _syncingDisplays = true;
         try
         {
-            var screens = _displays.List();
+            var displays = _displays.List();
 
             DisplayOptions.Clear();
             DisplayOptions.Add(DisplayOptionViewModel.None);
 
             // How many screens each plugged-in display has, so two of the same model
             // get 1 and 2 instead of two rows nobody can choose between.
-            var sameName = screens
+            var sameName = displays
                 .GroupBy(display => display.Name, StringComparer.CurrentCultureIgnoreCase)
                 .Where(group => group.Count() > 1)
                 .ToDictionary(group => group.Key, _ => 0, StringComparer.CurrentCultureIgnoreCase);
 
-            foreach (var display in screens)
+            foreach (var display in displays)
             {
                 int? number = null;
                 if (sameName.TryGetValue(display.Name, out var counted))
@@ -404,7 +404,7 @@ public sealed partial class ScreensViewModel : ObservableObject
             // back, which is what getting it back means.
             var assigned = SelectedScreen?.DisplayId;
             if (assigned is not null
-                && !screens.Any(display => string.Equals(display.Id, assigned, StringComparison.Ordinal)))
+                && !displays.Any(display => string.Equals(display.Id, assigned, StringComparison.Ordinal)))
             {
                 DisplayOptions.Add(DisplayOptionViewModel.Missing(assigned));
             }
