@@ -279,7 +279,7 @@ public sealed partial class SongEditorViewModel : ObservableValidator
     [NotifyCanExecuteChangedFor(nameof(SaveCommand))]
     [NotifyCanExecuteChangedFor(nameof(SaveAndShowCommand))]
     [Required(AllowEmptyStrings = false, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_TitleRequired), ErrorMessageResourceType = typeof(ValidationWords))]
-    [MaxLength(200, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_TitleTooLong), ErrorMessageResourceType = typeof(ValidationWords))]
+    [MaxLength(SongValidation.MaxTitleLength, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_TitleTooLong), ErrorMessageResourceType = typeof(ValidationWords))]
     private string _title = string.Empty;
 
     [ObservableProperty]
@@ -287,13 +287,13 @@ public sealed partial class SongEditorViewModel : ObservableValidator
     [NotifyCanExecuteChangedFor(nameof(SaveCommand))]
     [NotifyCanExecuteChangedFor(nameof(SaveAndShowCommand))]
     [Required(AllowEmptyStrings = false, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_LyricsRequired), ErrorMessageResourceType = typeof(ValidationWords))]
-    [MaxLength(100000, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_LyricsTooLong), ErrorMessageResourceType = typeof(ValidationWords))]
+    [MaxLength(SongValidation.MaxLyricsLength, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_LyricsTooLong), ErrorMessageResourceType = typeof(ValidationWords))]
     private string _lyrics = string.Empty;
 
     [ObservableProperty]
     [NotifyDataErrorInfo]
     [NotifyCanExecuteChangedFor(nameof(SaveCommand))]
-    [MaxLength(120, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_AuthorTooLong), ErrorMessageResourceType = typeof(ValidationWords))]
+    [MaxLength(SongValidation.MaxAuthorLength, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_AuthorTooLong), ErrorMessageResourceType = typeof(ValidationWords))]
     private string _author = string.Empty;
 
     [ObservableProperty]
@@ -305,12 +305,12 @@ public sealed partial class SongEditorViewModel : ObservableValidator
     [ObservableProperty]
     [NotifyDataErrorInfo]
     [NotifyCanExecuteChangedFor(nameof(SaveCommand))]
-    [MaxLength(60, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_ChordTooLong), ErrorMessageResourceType = typeof(ValidationWords))]
+    [MaxLength(SongValidation.MaxChordLength, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_ChordTooLong), ErrorMessageResourceType = typeof(ValidationWords))]
     private string _chord = string.Empty;
 
     [ObservableProperty]
     [NotifyDataErrorInfo]
     [NotifyCanExecuteChangedFor(nameof(SaveCommand))]
-    [MaxLength(4000, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_NotesTooLong), ErrorMessageResourceType = typeof(ValidationWords))]
+    [MaxLength(SongValidation.MaxNotesLength, ErrorMessageResourceName = nameof(ValidationWords.SongEdit_NotesTooLong), ErrorMessageResourceType = typeof(ValidationWords))]
     private string _notes = string.Empty;
 }
