@@ -82,9 +82,9 @@ public sealed class LoopingMedia : Decorator
 
     private static void OnStretchChanged(DependencyObject element, DependencyPropertyChangedEventArgs e)
     {
-        foreach (var element_ in ((LoopingMedia)element)._players.Children)
+        foreach (var child in ((LoopingMedia)element)._players.Children)
         {
-            if (element_ is MediaElement player)
+            if (child is MediaElement player)
                 player.Stretch = ((LoopingMedia)element).Stretch;
         }
     }
