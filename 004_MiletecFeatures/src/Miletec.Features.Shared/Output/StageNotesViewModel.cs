@@ -36,7 +36,7 @@ public sealed partial class StageNotesViewModel : ObservableObject
 
     public string Title { get; } = Localization.Text.Get("Stage_Title");
 
-    public int MaxLength { get; } = 240;
+    public int MaxLength { get; } = StageNote.MaxLength;
 
     /// <summary>What is held here — edited by the operator, or taken back.</summary>
     public string Text
