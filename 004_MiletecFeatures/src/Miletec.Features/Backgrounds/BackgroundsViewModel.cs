@@ -627,7 +627,7 @@ public sealed partial class BackgroundsViewModel : ObservableObject
 
             // Decoded small and within bounds through the shared picture decoder.
             var preview = await Shared.Media.PictureDecoder
-                .DecodeAsync(item.Path, 320, 320, BackgroundValidation.MaxImageSide, BackgroundValidation.MaxImagePixels, BitmapCreateOptions.None)
+                .DecodeAsync(item.Path, PictureDecoder.TileBox, PictureDecoder.TileBox, BackgroundValidation.MaxImageSide, BackgroundValidation.MaxImagePixels, BitmapCreateOptions.None)
                 .ConfigureAwait(true);
             if (SelectedCategory?.Id == categoryId) item.Thumbnail = preview;
         }

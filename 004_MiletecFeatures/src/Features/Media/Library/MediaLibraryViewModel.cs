@@ -393,7 +393,7 @@ public sealed partial class MediaLibraryViewModel : ObservableObject, IDisposabl
             {
                 if (token.IsCancellationRequested) return;
                 var image = await Miletec.Features.Shared.Media.PictureDecoder
-                    .DecodeAsync(item.StoredPath, 320, 320, MediaLibraryRules.MaxImageSide, MediaLibraryRules.MaxImagePixels).ConfigureAwait(true);
+                    .DecodeAsync(item.StoredPath, PictureDecoder.TileBox, PictureDecoder.TileBox, MediaLibraryRules.MaxImageSide, MediaLibraryRules.MaxImagePixels).ConfigureAwait(true);
                 if (!token.IsCancellationRequested) item.Poster = image;
             }
 
