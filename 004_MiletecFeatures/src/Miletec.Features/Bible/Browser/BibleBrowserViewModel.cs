@@ -432,7 +432,7 @@ public sealed partial class BibleBrowserViewModel : ObservableObject
             }
 
             var table = _table;
-            var found = await Task.Run(() => index.Value.Find(text, table, 200), token).ConfigureAwait(true);
+            var found = await Task.Run(() => index.Value.Find(text, table, BibleWordIndex.MaxHits), token).ConfigureAwait(true);
             if (token.IsCancellationRequested)
             {
                 return;
