@@ -125,7 +125,7 @@ public sealed partial class MediaCategoriesViewModel : ObservableObject
     {
         try
         {
-            var name = _dialogs.RequestText(Text.Get("Common_NewCategory"), Text.Get("Common_CategoryName"), Text.Get("Common_Create"), null, 80);
+            var name = _dialogs.RequestText(Text.Get("Common_NewCategory"), Text.Get("Common_CategoryName"), Text.Get("Common_Create"), null, MediaLibraryRules.MaxNameLength);
             if (name is null)
             {
                 return;
@@ -171,7 +171,7 @@ public sealed partial class MediaCategoriesViewModel : ObservableObject
         try
         {
             var name = _dialogs.RequestText(
-                Text.Get("Common_RenameCategory"), Text.Get("Common_CategoryName"), Text.Get("Common_Rename"), item.Name, 80);
+                Text.Get("Common_RenameCategory"), Text.Get("Common_CategoryName"), Text.Get("Common_Rename"), item.Name, MediaLibraryRules.MaxNameLength);
             if (name is null)
             {
                 return;
