@@ -352,7 +352,7 @@ public sealed partial class CanvasWidgetViewModel : ObservableObject
     /// <summary>
     /// Whether the text has a size of its own, rather than fitting the widget.
     /// </summary>
-    public bool HasOwnFontSize => FontSize >= 8;
+    public bool HasOwnFontSize => FontSize >= WidgetStyle.MinFontSize;
 
     /// <summary>
     /// <see cref="FontSize"/>, written as the panel says it — or what it does
@@ -363,13 +363,13 @@ public sealed partial class CanvasWidgetViewModel : ObservableObject
         : Text.Get(nameof(Strings.Screens_FitsWidget));
 
     [RelayCommand]
-    private void EnlargeText() => FontSize = Math.Min(320, Seed() + 2);
+    private void EnlargeText() => FontSize = Math.Min(WidgetStyle.MaxFontSize, Seed() + WidgetStyle.FontSizeStep);
 
     [RelayCommand]
-    private void ShrinkText() => FontSize = Math.Max(8, Seed() - 2);
+    private void ShrinkText() => FontSize = Math.Max(WidgetStyle.MinFontSize, Seed() - WidgetStyle.FontSizeStep);
 
     [RelayCommand]
-    private void FitTextToWidget() => FontSize = 0;
+    private void FitTextToWidget() => FontSize = WidgetStyle.FitFontSize;
 
     /// <summary>
     /// The size the <i>+</i> and <i>−</i> buttons step from — the text's own size,
@@ -378,7 +378,7 @@ public sealed partial class CanvasWidgetViewModel : ObservableObject
     private double Seed()
     {
         if (!HasOwnFontSize)
-            return Math.Clamp(Height * 0.5, 8, 320);
+            return Math.Clamp(Height * 0.5, WidgetStyle.MinFontSize, WidgetStyle.MaxFontSize);
         return FontSize;
     }
 

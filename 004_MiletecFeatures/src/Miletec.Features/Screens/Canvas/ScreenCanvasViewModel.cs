@@ -99,10 +99,10 @@ public sealed partial class ScreenCanvasViewModel : ObservableObject
     public string ScreenName => Screen?.Name ?? string.Empty;
 
     /// <summary>The canvas width in pixels.</summary>
-    public double CanvasWidth => Screen?.CanvasWidth ?? 1920;
+    public double CanvasWidth => Screen?.CanvasWidth ?? ScreenValidation.DefaultCanvasWidth;
 
     /// <summary>The canvas height in pixels.</summary>
-    public double CanvasHeight => Screen?.CanvasHeight ?? 1080;
+    public double CanvasHeight => Screen?.CanvasHeight ?? ScreenValidation.DefaultCanvasHeight;
 
     /// <summary>The canvas size as displayed, for example 1920 x 1080.</summary>
     public string SizeLabel => Screen?.CanvasLabel ?? string.Empty;
