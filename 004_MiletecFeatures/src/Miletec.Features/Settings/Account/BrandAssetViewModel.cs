@@ -83,8 +83,8 @@ public sealed partial class BrandAssetViewModel : ObservableObject
             path,
             PreviewWidth,
             PreviewWidth,
-            8192,
-            40_000_000L,
+            ChurchValidation.MaxImageSide,
+            ChurchValidation.MaxImagePixels,
             BitmapCreateOptions.IgnoreColorProfile);
 }
 
