@@ -25,7 +25,7 @@ namespace Miletec.Features.Settings.Language;
 /// </summary>
 public sealed partial class LanguageSettingsViewModel : ObservableObject, ISettingsGroup
 {
-  private const int MaxLines = 150;
+  private const int MaxLines = TanglishTable.MaxRules;
 
   private readonly ITanglishTableStore _store;
   private readonly IDialogService _dialogs;
@@ -191,7 +191,7 @@ public sealed partial class LanguageSettingsViewModel : ObservableObject, ISetti
     {
       var line = Lines[i];
       var row = TanglishTable.CheckRule(line.Typed, line.Tamil);
-      var error = row.IsFailure ? (Error?)row.Error
+      var error = row.IsFailure ? row.Error
         : !seen.Add(row.Value.Typed) ? TanglishTable.TypedRepeated
         : (Error?)null;
       if (error is { } o) return Result<TanglishTable>.Failure(new Error(
