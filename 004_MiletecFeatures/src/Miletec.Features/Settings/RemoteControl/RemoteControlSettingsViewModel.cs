@@ -152,7 +152,7 @@ public sealed partial class RemoteControlSettingsViewModel : ObservableObject, I
             if (this.IsOn)
             {
                 await this._host.StopAsync(CancellationToken.None).ConfigureAwait(true);
-                await this._settings.SetAsync("remote.enabled", (string?)null, CancellationToken.None)
+                await this._settings.SetAsync("remote.enabled", null, CancellationToken.None)
                     .ConfigureAwait(true);
                 SettingsLog.RemoteStopped(this._logger);
             }
