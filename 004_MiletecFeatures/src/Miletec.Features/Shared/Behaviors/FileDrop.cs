@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using Miletec.Core.Security;
 
 namespace Miletec.Features.Shared.Behaviors;
 
@@ -84,7 +85,7 @@ public static class FileDrop
 
     List<string> kept = [];
     kept.AddRange(paths
-      .Where(path => !string.IsNullOrWhiteSpace(path) && path.Length <= 32767)
+      .Where(path => !string.IsNullOrWhiteSpace(path) && path.Length <= ImportSource.MaxPathLength)
       .Take(MaxPaths));
     return kept;
   }
