@@ -56,12 +56,12 @@ public static class InvokeCommandOnItemClick
   private static void OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
   {
     var source = sender as DependencyObject;
-    if (source is null || GetCommand(source) is not ICommand command || e.OriginalSource is not DependencyObject document)
+    if (source is null || GetCommand(source) is not ICommand command || e.OriginalSource is not DependencyObject origin)
     {
       return;
     }
 
-    var container = FindContainer(document);
+    var container = FindContainer(origin);
     if (container is null)
     {
       return;

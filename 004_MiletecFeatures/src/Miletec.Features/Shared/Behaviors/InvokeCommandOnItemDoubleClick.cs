@@ -73,12 +73,12 @@ public static class InvokeCommandOnItemDoubleClick
       return;
     }
 
-    if (e.OriginalSource is not DependencyObject document)
+    if (e.OriginalSource is not DependencyObject origin)
     {
       return;
     }
 
-    var container = FindContainer(document);
+    var container = FindContainer(origin);
     if (container is null)
     {
       return;
