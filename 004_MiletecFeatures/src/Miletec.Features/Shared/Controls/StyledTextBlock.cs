@@ -15,7 +15,7 @@ public sealed class StyledTextBlock : FrameworkElement
     /// <summary>Boyutlandırmada varsayılabilecek en çok satır sayısı.</summary>
     private const int MaxMinLines = 12;
     /// <summary>Sabit yazı boyutunun dikkate alındığı en küçük değer.</summary>
-    private const double MinimumFontSize = 8;
+    private const double MinimumFontSize = WidgetStyle.MinFontSize;
     /// <summary>Dolgudan sonra geride kalması gereken en küçük uzunluk; dolgu bu yüzey için anlamını yitirmesin diye.</summary>
     private const double MinimumDrawArea = 8;
 
@@ -75,7 +75,7 @@ public sealed class StyledTextBlock : FrameworkElement
     public static readonly DependencyProperty ShadowDepthProperty = DependencyProperty.Register(
         nameof(ShadowDepth), typeof(double), typeof(StyledTextBlock),
         new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsRender,
-            OnShadowChanged, (_, value) => Within(value, 0, 0, 40)));
+            OnShadowChanged, (_, value) => Within(value, 0, 0, WidgetStyle.MaxShadowDepth)));
 
     public double FixedFontSize
     {
@@ -126,7 +126,7 @@ public sealed class StyledTextBlock : FrameworkElement
         var typeface = new Typeface(
             new FontFamily(string.IsNullOrWhiteSpace(FontFamilyName) ? "Segoe UI" : FontFamilyName),
             IsItalic ? System.Windows.FontStyles.Italic : FontStyles.Normal,
-            FontWeight.FromOpenTypeWeight(Math.Clamp(FontWeightValue, 100, 900)),
+            FontWeight.FromOpenTypeWeight(Math.Clamp(FontWeightValue, WidgetStyle.MinFontWeight, WidgetStyle.MaxFontWeight)),
             FontStretches.Normal);
 
         var fontSize = FixedFontSize >= MinimumFontSize
@@ -173,17 +173,17 @@ public sealed class StyledTextBlock : FrameworkElement
 
     private static object CoerceOutlineBrush(DependencyObject _, object value) => value as SolidColorBrush;
 
-    private static object CoerceWeight(DependencyObject _, object value) => Math.Clamp(value is int weight ? weight : WidgetStyle.Default.FontWeight, 100, 900);
+    private static object CoerceWeight(DependencyObject _, object value) => Math.Clamp(value is int weight ? weight : WidgetStyle.Default.FontWeight, WidgetStyle.MinFontWeight, WidgetStyle.MaxFontWeight);
 
     private static object CoerceOpacity(DependencyObject _, object value) => Within(value, 1, 0, 1);
 
-    private static object CoerceOutline(DependencyObject _, object value) => Within(value, 6, 1, 20);
+    private static object CoerceOutline(DependencyObject _, object value) => Within(value, WidgetStyle.DefaultOutlineWidth, WidgetStyle.MinOutlineWidth, WidgetStyle.MaxOutlineWidth);
 
-    private static object CoerceLineHeight(DependencyObject _, object value) => Within(value, WidgetStyle.Default.LineHeight, 0.6, 3);
+    private static object CoerceLineHeight(DependencyObject _, object value) => Within(value, WidgetStyle.Default.LineHeight, WidgetStyle.MinLineHeight, WidgetStyle.MaxLineHeight);
 
-    private static object CoerceLetterSpacing(DependencyObject _, object value) => Within(value, 0, -0.2, 1);
+    private static object CoerceLetterSpacing(DependencyObject _, object value) => Within(value, 0, WidgetStyle.MinLetterSpacing, WidgetStyle.MaxLetterSpacing);
 
-    private static object CoercePadding(DependencyObject _, object value) => Within(value, 0, 0, 400);
+    private static object CoercePadding(DependencyObject _, object value) => Within(value, 0, 0, WidgetStyle.MaxPadding);
 
     private static object CoerceAlignment(DependencyObject _, object value)
         => value is TextAlignment alignment && Enum.IsDefined(alignment)
@@ -194,7 +194,7 @@ public sealed class StyledTextBlock : FrameworkElement
 
     private static object CoerceFontSize(DependencyObject _, object value)
         => value is double size && double.IsFinite(size) && size >= MinimumFontSize
-            ? Math.Min(size, 320) : 0d;
+            ? Math.Min(size, WidgetStyle.MaxFontSize) : 0d;
 
     private static double Within(object value, double fallback, double min, double max)
     {
@@ -240,7 +240,7 @@ public sealed class StyledTextBlock : FrameworkElement
             VisualTreeHelper.GetDpi(this).PixelsPerDip)
         {
             TextAlignment = TextAlignment,
-            LineHeight = Math.Max(1, fontSize * Math.Clamp(LineHeightFactor, 0.6, 3)),
+            LineHeight = Math.Max(1, fontSize * Math.Clamp(LineHeightFactor, WidgetStyle.MinLineHeight, WidgetStyle.MaxLineHeight)),
             Trimming = TextTrimming.None
         };
 
@@ -280,7 +280,7 @@ public sealed class StyledTextBlock : FrameworkElement
     {
         if (Math.Abs(LetterSpacingFactor) >= 0.001)
         {
-            var lineHeightFactor = Math.Clamp(LineHeightFactor, 0.6, 3);
+            var lineHeightFactor = Math.Clamp(LineHeightFactor, WidgetStyle.MinLineHeight, WidgetStyle.MaxLineHeight);
             var letterSpacing = LetterSpacingFactor;
             return size =>
             {
@@ -332,7 +332,7 @@ public sealed class StyledTextBlock : FrameworkElement
     {
         var spacing = fontSize * LetterSpacingFactor;
         var rows = SpacedText.Wrap(Text, character => GlyphWidth(character, typeface, fontSize), spacing, availableWidth);
-        var lineHeight = fontSize * Math.Clamp(LineHeightFactor, 0.6, 3);
+        var lineHeight = fontSize * Math.Clamp(LineHeightFactor, WidgetStyle.MinLineHeight, WidgetStyle.MaxLineHeight);
         var stripHeight = rows.Count * lineHeight;
         var offsetY = top + Math.Max(0, (availableHeight - stripHeight) / 2);
         foreach (var row in rows)
