@@ -125,9 +125,9 @@ public sealed partial class OutputPanelViewModel : ObservableObject
     public string NoScreensMessage { get; } = Text.Get("Output_NoScreens");
 
     /// <summary>The drawn canvas in design pixels — the shape the composition stage is inked to.</summary>
-    public double CanvasWidth => this.SelectedScreen?.CanvasWidth ?? 1920;
+    public double CanvasWidth => this.SelectedScreen?.CanvasWidth ?? ScreenValidation.DefaultCanvasWidth;
 
-    public double CanvasHeight => this.SelectedScreen?.CanvasHeight ?? 1080;
+    public double CanvasHeight => this.SelectedScreen?.CanvasHeight ?? ScreenValidation.DefaultCanvasHeight;
 
     /// <summary>What the audience sees, naming the source — "Now showing" above the preview shape.</summary>
     public string NowShowing
