@@ -38,7 +38,7 @@ public sealed class MediaPlayback : IMediaPlayback, IDisposable
 
     private bool _reportedFailure;
     private bool _disposed;
-    private PlaybackStatus _status = new(PlaybackState.Empty, TimeSpan.Zero, TimeSpan.Zero, 0.8, false, RepeatMode.Off);
+    private PlaybackStatus _status = new(PlaybackState.Empty, TimeSpan.Zero, TimeSpan.Zero, PlaybackRules.DefaultVolume, false, RepeatMode.Off);
 
     /// <summary>
     /// Whether this machine's sound goes to the room: the playback panel's toggle, and nothing
@@ -193,7 +193,7 @@ public sealed class MediaPlayback : IMediaPlayback, IDisposable
         _engine.SetMuted(muted);
 
         // Unmuting at silence would look like the control had done nothing.
-        var volume = !muted && _status.Volume <= 0 ? 0.8 : _status.Volume;
+        var volume = !muted && _status.Volume <= 0 ? PlaybackRules.DefaultVolume : _status.Volume;
         if (!volume.Equals(_status.Volume))
         {
             _engine.SetVolume(volume);
