@@ -17,7 +17,7 @@ public partial class ShellWindow : Window
     private readonly ShellViewModel _viewModel;
 
     // Set once the live shell has already been through its own close question, so
-    // it is not asked a second time at the window close (Requirement 57).
+    // it is not asked a second time at the window close.
     private bool _closeWithoutAsking;
 
     public ShellWindow(ShellViewModel viewModel, IWindowChrome chrome)
@@ -43,7 +43,7 @@ public partial class ShellWindow : Window
     {
         ArgumentNullException.ThrowIfNull(e);
 
-        // The close is only let through once the view-model agrees (Requirement 57).
+        // The close is only let through once the view-model agrees.
         if (!_closeWithoutAsking && !e.Cancel && !_viewModel.ConfirmClose())
         {
             e.Cancel = true;
