@@ -457,7 +457,7 @@ public sealed class OutputController : IOutputController, IDisposable
 
         // Each fixed screen is built once and shown on its window, on its feed and as a
         // tile. A Multiview screen shows the tiles, or its empty scene while held.
-        var multiviews = new List<MultiviewTile>();
+        var tiles = new List<MultiviewTile>();
         foreach (var composed in _composed)
         {
             if (composed.Screen.IsMultiview)
@@ -476,7 +476,7 @@ public sealed class OutputController : IOutputController, IDisposable
                     IsEnabled && !_stopped.Contains(composed.Screen.Id),
                     logo,
                     composed.Transparent);
-                multiviews.Add(new(composed.Screen.Name, scene));
+                tiles.Add(new(composed.Screen.Name, scene));
                 if (_driven.TryGetValue(composed.Screen.Id, out var driven))
                 {
                     _surfaces.Show(driven.Handle, scene);
@@ -504,7 +504,7 @@ public sealed class OutputController : IOutputController, IDisposable
             try
             {
                 var scene = IsEnabled && !_stopped.Contains(composed.Screen.Id)
-                    ? Multiview.Compose(composed.Screen.CanvasWidth, composed.Screen.CanvasHeight, multiviews)
+                    ? Multiview.Compose(composed.Screen.CanvasWidth, composed.Screen.CanvasHeight, tiles)
                     : SceneBuilder.Build(composed.Screen, [], content, null, BackgroundKind.None, false, logo, false);
                 _surfaces.Show(driven.Handle, scene);
                 _failing.Remove(composed.Screen.Id);
