@@ -65,7 +65,7 @@ public sealed class SongDialogs : ISongDialogs
             Text.Get("SongEdit_SlideLabel"),
             Text.Get("SongEdit_SaveSlide"),
             initialValue: currentText,
-            maxLength: 100000,
+            maxLength: SongValidation.MaxLyricsLength,
             isMultiline: true);
 
         TextPromptWindow prompter = new(prompt, _chrome) { Owner = Application.Current?.MainWindow };
@@ -83,7 +83,7 @@ public sealed class SongDialogs : ISongDialogs
             Text.Get("Playlist_NameLabel"),
             string.IsNullOrWhiteSpace(existingName) ? Text.Get("Common_Create") : Text.Get("Common_Rename"),
             existingName,
-            maxLength: 120);
+            maxLength: PlaylistValidation.MaxNameLength);
 
     private bool Show(SongEditorViewModel viewModel)
     {
