@@ -190,7 +190,7 @@ public sealed class RemoteControlSurface : IRemoteControlSurface
 
             return
             [
-                .. listed.Value.Take(66).Select(book => new RemoteBook(book.Number, book.Name, book.ChapterCount)),
+                .. listed.Value.Take(BibleText.BookCount).Select(book => new RemoteBook(book.Number, book.Name, book.ChapterCount)),
             ];
         }
         catch (System.Exception error)
@@ -319,8 +319,8 @@ public sealed class RemoteControlSurface : IRemoteControlSurface
     /// </summary>
     private async Task<Miletec.Core.Bible.BibleChapter?> ReadAsync(int book, int chapter, CancellationToken cancellationToken)
     {
-        if (book is < 1 or > 66
-            || chapter is < 1 or > MaxSlides)
+        if (book is < 1 or > BibleText.BookCount
+            || chapter is < 1 or > BibleText.MaxChaptersPerBook)
         {
             return null;
         }
