@@ -27,7 +27,7 @@ public sealed class OutputPanelHost : Decorator
             return;
         }
 
-        var view = Views.GetValue(owner, static owner2 => new OutputPanelView { DataContext = owner2 });
+        var view = Views.GetValue(owner, static viewModel => new OutputPanelView { DataContext = viewModel });
 
         if (ReferenceEquals(Child, view))
         {
