@@ -15,7 +15,7 @@ public sealed class TanglishTableStore : ITanglishTableStore
     private readonly ILogger<TanglishTableStore> _logger;
 
     private Miletec.Core.Language.TanglishTable?
-        CacheProjection;
+        _cached;
 
     public TanglishTableStore(
         ISettingsRepository settings,
@@ -38,11 +38,11 @@ public sealed class TanglishTableStore : ITanglishTableStore
     public async Task<Miletec.Core.Language.TanglishTable> GetAsync(
         CancellationToken cancellationToken)
     {
-        Miletec.Core.Language.TanglishTable? cacheProjection = Volatile.Read(ref CacheProjection);
-        if (cacheProjection is not null) { return cacheProjection; }
-        Miletec.Core.Language.TanglishTable? cacheProjection2 = await LoadTableAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
-        if (cacheProjection2 is null) { return Miletec.Core.Language.TanglishTable.Default; }
-        return Interlocked.CompareExchange(ref CacheProjection, cacheProjection2, null) ?? cacheProjection2;
+        Miletec.Core.Language.TanglishTable? cached = Volatile.Read(ref _cached);
+        if (cached is not null) { return cached; }
+        Miletec.Core.Language.TanglishTable? loaded = await LoadTableAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+        if (loaded is null) { return Miletec.Core.Language.TanglishTable.Default; }
+        return Interlocked.CompareExchange(ref _cached, loaded, null) ?? loaded;
     }
 
     /// <summary>
@@ -60,7 +60,7 @@ public sealed class TanglishTableStore : ITanglishTableStore
         bool isDefault = value == Miletec.Core.Language.TanglishTable.Default.Write();
         Result result = await _settings.SetAsync(global::Localization.StringTable.Gy(), isDefault ? null : value, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
         if (result.IsFailure) { return result; }
-        Volatile.Write(ref CacheProjection, isDefault ? Miletec.Core.Language.TanglishTable.Default : round.Value);
+        Volatile.Write(ref _cached, isDefault ? Miletec.Core.Language.TanglishTable.Default : round.Value);
         global::RemoteSerialization.LogMessages.LogTanglishTableSaved(_logger, table.Rules.Count);
         Changed?.Invoke(this, EventArgs.Empty);
         return Result.Success();
@@ -80,16 +80,16 @@ public sealed class TanglishTableStore : ITanglishTableStore
     {
         try
         {
-            IReadOnlyDictionary<string, string> projection =
+            IReadOnlyDictionary<string, string> values =
                 await _settings.ListAsync(cancellationToken)
                     .ConfigureAwait(continueOnCapturedContext: false);
-            if (!projection.TryGetValue(global::Localization.StringTable.Gy(), out string? projection2))
+            if (!values.TryGetValue(global::Localization.StringTable.Gy(), out string? stored))
             {
                 return Miletec.Core.Language.TanglishTable.Default;
             }
 
             Result<Miletec.Core.Language.TanglishTable> result =
-                Miletec.Core.Language.TanglishTable.Read(projection2);
+                Miletec.Core.Language.TanglishTable.Read(stored);
             if (result.IsSuccess)
             {
                 return result.Value;

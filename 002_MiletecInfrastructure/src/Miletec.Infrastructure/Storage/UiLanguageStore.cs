@@ -58,20 +58,20 @@ public sealed class UiLanguageStore : IUiLanguageStore
                 .English;
         try
         {
-            IReadOnlyDictionary<string, string> projection =
+            IReadOnlyDictionary<string, string> values =
                 await _settings.ListAsync(
                     cancellationToken)
                     .ConfigureAwait(
                         continueOnCapturedContext: false);
             if (
-                projection.TryGetValue(
+                values.TryGetValue(
                     global::Localization.StringTable.Gz(),
-                    out string? projection2))
+                    out string? stored))
             {
                 Miletec.Core.Localization.UiLanguage?
                     found =
                     Miletec.Core.Localization.UiLanguage
-                        .Find(projection2);
+                        .Find(stored);
                 if (found is not null)
                 {
                     result = found;
