@@ -105,8 +105,8 @@ public sealed class BibleShelf : IBibleShelf, IDisposable
     {
         try
         {
-            var chosenCode = await settings.ListAsync(cancellationToken).ConfigureAwait(false);
-            if (!chosenCode.TryGetValue(SettingsKeys.BibleTranslation, out var code))
+            var values = await settings.ListAsync(cancellationToken).ConfigureAwait(false);
+            if (!values.TryGetValue(SettingsKeys.BibleTranslation, out var code))
             {
                 return libraries[0];
             }

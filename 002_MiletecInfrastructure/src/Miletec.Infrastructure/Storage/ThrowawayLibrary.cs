@@ -34,8 +34,8 @@ public static class ThrowawayLibrary
         try
         {
             string result = Path.TrimEndingDirectorySeparator(Path.GetFullPath(folder));
-            string realRoot2 = Path.TrimEndingDirectorySeparator(Path.GetFullPath(realRoot));
-            if (Overlaps(result, realRoot2) || Overlaps(realRoot2, result)) { return null; }
+            string fullRoot = Path.TrimEndingDirectorySeparator(Path.GetFullPath(realRoot));
+            if (Overlaps(result, fullRoot) || Overlaps(fullRoot, result)) { return null; }
             DirectoryInfo directoryInfo = new DirectoryInfo(result);
             if (!directoryInfo.Exists || (directoryInfo.Attributes & FileAttributes.ReparsePoint) != 0 || !File.Exists(Path.Combine(result, Marker))) { return null; }
             return result;
