@@ -297,9 +297,9 @@ public sealed class ChurchProfileStore : IChurchProfileStore
 
         try
         {
-            foreach (var resized in StorageHelpers.EnumerateMediaFiles(directory))
+            foreach (var partial in StorageHelpers.EnumeratePartialFiles(directory))
             {
-                Discard(Path.GetFileName(resized));
+                Discard(Path.GetFileName(partial));
             }
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)

@@ -210,7 +210,7 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
 
         try
         {
-            foreach (string orphan in StorageHelpers.EnumerateMediaFiles(_paths.MediaLibraryDirectory))
+            foreach (string orphan in StorageHelpers.EnumeratePartialFiles(_paths.MediaLibraryDirectory))
             {
                 SweepPartial(orphan);
             }

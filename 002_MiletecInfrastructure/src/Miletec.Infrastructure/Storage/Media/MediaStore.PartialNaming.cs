@@ -65,7 +65,7 @@ internal static class StorageHelpers
         return false;
     }
 
-    public static IEnumerable<string> EnumerateMediaFiles(string directory)
+    public static IEnumerable<string> EnumeratePartialFiles(string directory)
         => Directory.EnumerateFiles(directory, $"*{PartialSuffix}");
 
     public static long GetFreeSpace(string path)

@@ -231,7 +231,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
 
         try
         {
-            foreach (string orphan in StorageHelpers.EnumerateMediaFiles(_paths.MediaDirectory))
+            foreach (string orphan in StorageHelpers.EnumeratePartialFiles(_paths.MediaDirectory))
             {
                 SweepPartial(orphan);
             }
