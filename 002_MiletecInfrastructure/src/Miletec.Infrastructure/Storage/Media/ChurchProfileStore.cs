@@ -290,9 +290,9 @@ public sealed class ChurchProfileStore : IChurchProfileStore
         }
 
         var files = MediaSafety.TryDelete(directory);
-        if (files.Item1 + files.Item2 > 0)
+        if (files.Deleted + files.Kept > 0)
         {
-            BackgroundLogMessages.LogPendingDeletesKept(logger, files.Item1, files.Item2);
+            BackgroundLogMessages.LogPendingDeletesKept(logger, files.Deleted, files.Kept);
         }
 
         try

@@ -202,10 +202,10 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
     /// <summary>Clears what an interrupted import or a deferred delete left behind. Called from the constructor.</summary>
     private void SweepPartial()
     {
-        (int Partial, int Unfinished) count = MediaSafety.TryDelete(_paths.MediaLibraryDirectory);
-        if (count.Partial + count.Unfinished > 0)
+        (int Deleted, int Kept) count = MediaSafety.TryDelete(_paths.MediaLibraryDirectory);
+        if (count.Deleted + count.Kept > 0)
         {
-            BackgroundLogMessages.LogPendingDeletesKept(_logger, count.Partial, count.Unfinished);
+            BackgroundLogMessages.LogPendingDeletesKept(_logger, count.Deleted, count.Kept);
         }
 
         try

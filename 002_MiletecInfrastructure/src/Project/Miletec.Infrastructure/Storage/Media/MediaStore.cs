@@ -223,10 +223,10 @@ public sealed class MediaStore : IMediaStore, IPosterStore
     /// </summary>
     private void SweepPartial()
     {
-        (int Partial, int Unfinished) count = MediaSafety.TryDelete(_paths.MediaDirectory);
-        if (count.Partial + count.Unfinished > 0)
+        (int Deleted, int Kept) count = MediaSafety.TryDelete(_paths.MediaDirectory);
+        if (count.Deleted + count.Kept > 0)
         {
-            BackgroundLogMessages.LogPendingDeletesKept(_logger, count.Partial, count.Unfinished);
+            BackgroundLogMessages.LogPendingDeletesKept(_logger, count.Deleted, count.Kept);
         }
 
         try
