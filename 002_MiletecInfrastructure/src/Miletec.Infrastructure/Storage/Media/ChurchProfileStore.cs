@@ -182,7 +182,7 @@ public sealed class ChurchProfileStore : IChurchProfileStore
             return Result.Failure(ChurchValidation.ImageEmpty);
         }
 
-        if (length > 5242880L)
+        if (length > ChurchValidation.MaxImageBytes)
         {
             return Result.Failure(ChurchValidation.ImageTooLarge);
         }
@@ -205,7 +205,7 @@ public sealed class ChurchProfileStore : IChurchProfileStore
             return Result.Failure(ChurchValidation.ImageContentMismatch);
         }
 
-        if (ImageHeader.IsTooLarge(width, height, 8192, 40000000L))
+        if (ImageHeader.IsTooLarge(width, height, ChurchValidation.MaxImageSide, ChurchValidation.MaxImagePixels))
         {
             return Result.Failure(ChurchValidation.ImageTooManyPixels);
         }
