@@ -225,7 +225,7 @@ public sealed class SqliteBackgroundRepository : IBackgroundRepository
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(fileName);
 
-        if (sizeBytes <= 0 || sizeBytes > 1073741824L)
+        if (sizeBytes <= 0 || sizeBytes > BackgroundValidation.MaxFileBytes)
         {
             return Result<long>.Failure(BackgroundValidation.FileTooLarge);
         }

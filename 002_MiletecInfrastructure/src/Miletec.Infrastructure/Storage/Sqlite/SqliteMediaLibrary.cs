@@ -141,7 +141,7 @@ public sealed class SqliteMediaLibrary : IMediaLibrary
             command.CommandText = InsertCategorySql;
             command.Parameters.Add("@name", SqliteType.Text).Value = cleaned.Value!;
             command.Parameters.Add("@timestamp", SqliteType.Text).Value = NowText();
-            command.Parameters.Add("@maxCategories", SqliteType.Integer).Value = 200;
+            command.Parameters.Add("@maxCategories", SqliteType.Integer).Value = MediaLibraryRules.MaxCategories;
             int inserted = await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
             if (inserted == 0)
             {
@@ -280,7 +280,7 @@ public sealed class SqliteMediaLibrary : IMediaLibrary
             command.Parameters.Add("@fileName", SqliteType.Text).Value = file.FileName;
             command.Parameters.Add("@sizeBytes", SqliteType.Integer).Value = file.SizeBytes;
             command.Parameters.Add("@timestamp", SqliteType.Text).Value = NowText();
-            command.Parameters.Add("@maxItems", SqliteType.Integer).Value = 5000;
+            command.Parameters.Add("@maxItems", SqliteType.Integer).Value = MediaLibraryRules.MaxItemsPerCategory;
             int inserted = await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
             if (inserted == 0)
             {
