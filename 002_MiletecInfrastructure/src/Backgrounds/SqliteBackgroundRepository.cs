@@ -98,7 +98,7 @@ public sealed class SqliteBackgroundRepository : IBackgroundRepository
 
             return Result<long>.Success(categoryId);
         }
-        catch (SqliteException exception) when (exception.SqliteErrorCode == 19)
+        catch (SqliteException exception) when (exception.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT)
         {
             return Result<long>.Failure(BackgroundValidation.NameTaken);
         }
@@ -133,7 +133,7 @@ public sealed class SqliteBackgroundRepository : IBackgroundRepository
 
             return rows == 0 ? Result.Failure(BackgroundValidation.CategoryMissing) : Result.Success();
         }
-        catch (SqliteException exception) when (exception.SqliteErrorCode == 19)
+        catch (SqliteException exception) when (exception.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT)
         {
             return Result.Failure(BackgroundValidation.NameTaken);
         }

@@ -574,7 +574,7 @@ public sealed class MiletecDatabase : Miletec.Core.Abstractions.ILibraryHealth, 
             SoundsFunction,
             1,
             // SQLITE_DETERMINISTIC (0x800) | SQLITE_INNOCUOUS.
-            0x800 | SqliteInnocuous,
+            raw.SQLITE_DETERMINISTIC | SqliteInnocuous,
             null,
             ReduceSounds);
 
@@ -585,7 +585,7 @@ public sealed class MiletecDatabase : Miletec.Core.Abstractions.ILibraryHealth, 
 
         // SQLITE_DBCONFIG_DEFENSIVE: no statement on this connection may deliberately corrupt
         // the file.
-        raw.sqlite3_db_config(connection.Handle, 1010, 1, out _);
+        raw.sqlite3_db_config(connection.Handle, raw.SQLITE_DBCONFIG_DEFENSIVE, 1, out _);
 
         await ExecuteInTransactionAsync(connection, null, StringTable.gc(), cancellationToken).ConfigureAwait(false);
     }

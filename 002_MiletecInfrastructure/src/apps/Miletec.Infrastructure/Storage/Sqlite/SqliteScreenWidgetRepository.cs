@@ -178,7 +178,7 @@ public sealed class SqliteScreenWidgetRepository : IScreenWidgetRepository
             LogMessages.LogWidgetPlaced(_logger, id, screenId);
             return Result<long>.Success(id);
         }
-        catch (SqliteException ex) when (ex.SqliteErrorCode == 19)
+        catch (SqliteException ex) when (ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT)
         {
             return Result<long>.Failure(AlreadyPlaced);
         }
