@@ -60,7 +60,7 @@ public static class InfrastructureRegistration
         var loggerFactory = MiletecLoggerFactory.Create(paths, Serilog.Events.LogEventLevel.Information);
         if (!DllSearchPath.TryNarrow())
         {
-            LogMessages2.DllSearchNarrowingRefused(loggerFactory.CreateLogger(typeof(DllSearchPath)));
+            InteropLogMessages.DllSearchNarrowingRefused(loggerFactory.CreateLogger(typeof(DllSearchPath)));
         }
 
         services.TryAddSingleton<IAppPaths>(paths);

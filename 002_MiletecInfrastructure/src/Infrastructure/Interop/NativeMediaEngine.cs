@@ -106,12 +106,12 @@ public sealed class NativeMediaEngine(ILogger<NativeMediaEngine> logger) : IMedi
 
             if (status != Ok)
             {
-                LogMessages2.RendererRefused(logger, "Playback", status);
+                InteropLogMessages.RendererRefused(logger, "Playback", status);
                 return Result<long>.Failure(PlaybackRules.CannotOpen);
             }
 
             var start = (long)Math.Min(verifiedStart, long.MaxValue);
-            LogMessages2.MediaFileOpened(logger, start);
+            InteropLogMessages.MediaFileOpened(logger, start);
             return Result<long>.Success(start);
         }
         catch (DllNotFoundException exception)
@@ -121,7 +121,7 @@ public sealed class NativeMediaEngine(ILogger<NativeMediaEngine> logger) : IMedi
         }
         catch (Exception exception)
         {
-            LogMessages2.RendererFailed(logger, exception);
+            InteropLogMessages.RendererFailed(logger, exception);
             return Result<long>.Failure(PlaybackRules.CannotOpen);
         }
     }
@@ -181,7 +181,7 @@ public sealed class NativeMediaEngine(ILogger<NativeMediaEngine> logger) : IMedi
         }
         catch (Exception exception)
         {
-            LogMessages2.RendererFailed(logger, exception);
+            InteropLogMessages.RendererFailed(logger, exception);
             return PlayerReading.Idle;
         }
     }
@@ -219,7 +219,7 @@ public sealed class NativeMediaEngine(ILogger<NativeMediaEngine> logger) : IMedi
         }
         catch (Exception exception)
         {
-            LogMessages2.RendererFailed(logger, exception);
+            InteropLogMessages.RendererFailed(logger, exception);
             return null;
         }
     }
@@ -264,7 +264,7 @@ public sealed class NativeMediaEngine(ILogger<NativeMediaEngine> logger) : IMedi
             var status = send();
             if (status != Ok)
             {
-                LogMessages2.RendererRefused(logger, "Player " + description, status);
+                InteropLogMessages.RendererRefused(logger, "Player " + description, status);
             }
         }
         catch (DllNotFoundException exception)
@@ -273,14 +273,14 @@ public sealed class NativeMediaEngine(ILogger<NativeMediaEngine> logger) : IMedi
         }
         catch (Exception exception)
         {
-            LogMessages2.RendererFailed(logger, exception);
+            InteropLogMessages.RendererFailed(logger, exception);
         }
     }
 
     private void Fatal(DllNotFoundException exception)
     {
         libraryMissing = true;
-        LogMessages2.RendererLoadFailed(logger, exception);
+        InteropLogMessages.RendererLoadFailed(logger, exception);
     }
 
     private struct PlayerStatusData

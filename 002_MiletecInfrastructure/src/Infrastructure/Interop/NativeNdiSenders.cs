@@ -120,12 +120,12 @@ public sealed class NativeNdiSenders(ILogger<NativeNdiSenders> logger) : INdiSen
             }
             catch (DllNotFoundException exception)
             {
-                LogMessages2.RendererLoadFailed(logger, exception);
+                InteropLogMessages.RendererLoadFailed(logger, exception);
                 found = false;
             }
             catch (Exception exception)
             {
-                LogMessages2.RendererFailed(logger, exception);
+                InteropLogMessages.RendererFailed(logger, exception);
                 found = false;
             }
 
@@ -133,11 +133,11 @@ public sealed class NativeNdiSenders(ILogger<NativeNdiSenders> logger) : INdiSen
 
             if (found)
             {
-                LogMessages2.NdiAvailable(logger, Source());
+                InteropLogMessages.NdiAvailable(logger, Source());
             }
             else
             {
-                LogMessages2.NdiRuntimeMissing(logger);
+                InteropLogMessages.NdiRuntimeMissing(logger);
             }
 
             return found;
@@ -184,7 +184,7 @@ public sealed class NativeNdiSenders(ILogger<NativeNdiSenders> logger) : INdiSen
 
             if (status != Ok)
             {
-                LogMessages2.RendererRefused(logger, "NDI open", status);
+                InteropLogMessages.RendererRefused(logger, "NDI open", status);
                 return null;
             }
 
@@ -197,12 +197,12 @@ public sealed class NativeNdiSenders(ILogger<NativeNdiSenders> logger) : INdiSen
         }
         catch (DllNotFoundException exception)
         {
-            LogMessages2.RendererLoadFailed(logger, exception);
+            InteropLogMessages.RendererLoadFailed(logger, exception);
             return null;
         }
         catch (Exception exception)
         {
-            LogMessages2.RendererFailed(logger, exception);
+            InteropLogMessages.RendererFailed(logger, exception);
             return null;
         }
     }
@@ -229,7 +229,7 @@ public sealed class NativeNdiSenders(ILogger<NativeNdiSenders> logger) : INdiSen
         }
         catch (Exception exception)
         {
-            LogMessages2.RendererFailed(logger, exception);
+            InteropLogMessages.RendererFailed(logger, exception);
             return false;
         }
 
@@ -322,19 +322,19 @@ public sealed class NativeNdiSenders(ILogger<NativeNdiSenders> logger) : INdiSen
             var status = send();
             if (status != Ok)
             {
-                LogMessages2.RendererRefused(logger, description, status);
+                InteropLogMessages.RendererRefused(logger, description, status);
             }
 
             return status == Ok;
         }
         catch (DllNotFoundException exception)
         {
-            LogMessages2.RendererLoadFailed(logger, exception);
+            InteropLogMessages.RendererLoadFailed(logger, exception);
             return false;
         }
         catch (Exception exception)
         {
-            LogMessages2.RendererFailed(logger, exception);
+            InteropLogMessages.RendererFailed(logger, exception);
             return false;
         }
     }

@@ -72,7 +72,7 @@ public sealed class NativeVideoStills(ILogger<NativeVideoStills> logger) : IVide
                 // NEGATIVE STATUS CODES ARE CONVERTED TO THEIR POSITIVE VALUE FOR LOGGING.
                 if (status < 0)
                 {
-                    LogMessages2.RendererRefused(logger, "Still", -status);
+                    InteropLogMessages.RendererRefused(logger, "Still", -status);
                 }
 
                 return null;
@@ -87,12 +87,12 @@ public sealed class NativeVideoStills(ILogger<NativeVideoStills> logger) : IVide
         }
         catch (DllNotFoundException exception)
         {
-            LogMessages2.RendererLoadFailed(logger, exception);
+            InteropLogMessages.RendererLoadFailed(logger, exception);
             return null;
         }
         catch (Exception exception)
         {
-            LogMessages2.RendererFailed(logger, exception);
+            InteropLogMessages.RendererFailed(logger, exception);
             return null;
         }
     }

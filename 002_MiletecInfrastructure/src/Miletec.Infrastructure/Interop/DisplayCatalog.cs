@@ -51,7 +51,7 @@ public sealed class DisplayCatalog : IDisplayCatalog, IDisposable
                 rc = GetDisplayConfigBufferSizes(OnlyActivePaths, out var pathCount, out var modeCount);
                 if (rc != Success)
                 {
-                    LogMessages2.ReadArrangementFailed(logger, rc);
+                    InteropLogMessages.ReadArrangementFailed(logger, rc);
                     return [];
                 }
 
@@ -65,7 +65,7 @@ public sealed class DisplayCatalog : IDisplayCatalog, IDisposable
 
             if (rc != Success)
             {
-                LogMessages2.ReadArrangementFailed(logger, rc);
+                InteropLogMessages.ReadArrangementFailed(logger, rc);
                 return [];
             }
 
@@ -109,7 +109,7 @@ public sealed class DisplayCatalog : IDisplayCatalog, IDisposable
         }
         catch (Exception exception)
         {
-            LogMessages2.ArrangementUnreadable(logger, exception);
+            InteropLogMessages.ArrangementUnreadable(logger, exception);
             return [];
         }
     }

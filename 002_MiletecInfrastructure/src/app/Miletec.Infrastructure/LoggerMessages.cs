@@ -9,7 +9,7 @@ using Microsoft.Extensions.Logging;
 using Miletec.Core.Capture;
 
 /// <summary>Interop logger messages.</summary>
-internal static partial class LogMessages2
+internal static partial class InteropLogMessages
 {
     /// <summary>Logs a display arrangement read failure.</summary>
     [LoggerMessage(EventId = 1350, Level = LogLevel.Warning,

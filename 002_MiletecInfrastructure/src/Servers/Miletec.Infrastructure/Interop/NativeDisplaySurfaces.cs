@@ -56,7 +56,7 @@ public sealed class NativeDisplaySurfaces : IDisplaySurfaces, IDisposable
             int rc = OutputOpen(display.Left, display.Top, display.Width, display.Height, out ulong handle);
             if (rc != Ok)
             {
-                LogMessages2.RendererRefused(this.logger, "miletec_output_open", rc);
+                InteropLogMessages.RendererRefused(this.logger, "miletec_output_open", rc);
                 return null;
             }
 
@@ -69,12 +69,12 @@ public sealed class NativeDisplaySurfaces : IDisplaySurfaces, IDisposable
         }
         catch (DllNotFoundException ex)
         {
-            LogMessages2.RendererLoadFailed(this.logger, ex);
+            InteropLogMessages.RendererLoadFailed(this.logger, ex);
             return null;
         }
         catch (Exception ex)
         {
-            LogMessages2.RendererFailed(this.logger, ex);
+            InteropLogMessages.RendererFailed(this.logger, ex);
             return null;
         }
     }
@@ -95,7 +95,7 @@ public sealed class NativeDisplaySurfaces : IDisplaySurfaces, IDisposable
         }
         catch (Exception ex)
         {
-            LogMessages2.RendererFailed(this.logger, ex);
+            InteropLogMessages.RendererFailed(this.logger, ex);
             return false;
         }
 
@@ -165,19 +165,19 @@ public sealed class NativeDisplaySurfaces : IDisplaySurfaces, IDisposable
             int rc = call();
             if (rc != Ok)
             {
-                LogMessages2.RendererRefused(this.logger, name, rc);
+                InteropLogMessages.RendererRefused(this.logger, name, rc);
             }
 
             return rc == Ok;
         }
         catch (DllNotFoundException ex)
         {
-            LogMessages2.RendererLoadFailed(this.logger, ex);
+            InteropLogMessages.RendererLoadFailed(this.logger, ex);
             return false;
         }
         catch (Exception ex)
         {
-            LogMessages2.RendererFailed(this.logger, ex);
+            InteropLogMessages.RendererFailed(this.logger, ex);
             return false;
         }
     }

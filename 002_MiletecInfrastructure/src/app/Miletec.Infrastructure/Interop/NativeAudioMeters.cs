@@ -40,12 +40,12 @@ public sealed class NativeAudioMeters : IAudioMeters
         catch (DllNotFoundException fault)
         {
             this.unloadable = true;
-            LogMessages2.RendererLoadFailed(this.logger, fault);
+            InteropLogMessages.RendererLoadFailed(this.logger, fault);
             return null;
         }
         catch (Exception fault)
         {
-            LogMessages2.RendererFailed(this.logger, fault);
+            InteropLogMessages.RendererFailed(this.logger, fault);
             return null;
         }
     }

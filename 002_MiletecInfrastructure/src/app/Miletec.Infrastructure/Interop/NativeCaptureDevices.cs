@@ -36,7 +36,7 @@ public sealed class NativeCaptureDevices : ICaptureDevices
         }
         catch (Exception fault)
         {
-            LogMessages2.CaptureListFailed(this.logger, fault);
+            InteropLogMessages.CaptureListFailed(this.logger, fault);
             return Array.Empty<CaptureDevice>();
         }
 
@@ -62,12 +62,12 @@ public sealed class NativeCaptureDevices : ICaptureDevices
                 devices.Add(new CaptureDevice(id, name.Length == 0 ? id : name, kind));
             }
 
-            LogMessages2.CaptureDevicesAttached(this.logger, kind, devices.Count);
+            InteropLogMessages.CaptureDevicesAttached(this.logger, kind, devices.Count);
             return devices;
         }
         catch (JsonException fault)
         {
-            LogMessages2.CaptureListFailed(this.logger, fault);
+            InteropLogMessages.CaptureListFailed(this.logger, fault);
             return Array.Empty<CaptureDevice>();
         }
     }
@@ -91,7 +91,7 @@ public sealed class NativeCaptureDevices : ICaptureDevices
         }
         catch (Exception fault)
         {
-            LogMessages2.CaptureListFailed(this.logger, fault);
+            InteropLogMessages.CaptureListFailed(this.logger, fault);
             return null;
         }
     }
