@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 namespace RemoteSerialization;
 
 /// <summary>One release, with the feed's snake_case field names.</summary>
-internal sealed record ReleaseInfo2(
+internal sealed record PublishedRelease(
     [property: JsonPropertyName("known")] bool Known,
     [property: JsonPropertyName("version")] string Version,
     [property: JsonPropertyName("released_at")] DateTimeOffset ReleasedAt,

@@ -55,7 +55,7 @@ public sealed class NativeCaptureDevices : ICaptureDevices
                 // An endpoint with no id cannot be handed to the output model later, so it is
                 // not offered: a card the player would then refuse would be a dead end on
                 // screen.
-                var id = CameraValidation.Clean(device.Id2);
+                var id = CameraValidation.Clean(device.Id);
                 if (id.Length == 0) continue;
 
                 var name = CameraValidation.CleanName(device.Name);
@@ -111,6 +111,6 @@ public sealed class NativeCaptureDevices : ICaptureDevices
 
     // One endpoint as the output library reports it: an id and a name.
     internal sealed record CaptureDeviceRecord(
-        [property: JsonPropertyName("id")] string Id2,
+        [property: JsonPropertyName("id")] string Id,
         [property: JsonPropertyName("name")] string Name);
 }

@@ -6,7 +6,7 @@ namespace RemoteSerialization
     /// <summary>
     /// Source-generated System.Text.Json contract metadata for the published release record.
     /// </summary>
-    [JsonSerializable(typeof(ReleaseInfo2), TypeInfoPropertyName = "ReleaseResponse")]
+    [JsonSerializable(typeof(PublishedRelease), TypeInfoPropertyName = "ReleaseResponse")]
     internal sealed partial class ReleaseJsonContext : JsonSerializerContext
     {
         private static readonly ReleaseJsonContext SharedInstance = new ReleaseJsonContext(new JsonSerializerOptions(JsonSerializerOptions.Default));
