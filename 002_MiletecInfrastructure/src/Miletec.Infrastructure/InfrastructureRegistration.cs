@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Accounts;
 using Miletec.Core.Backgrounds;

@@ -6,7 +6,7 @@ using Miletec.Core.Playback;
 using Miletec.Core.Screens;
 using Miletec.Infrastructure.Storage.Media;
 using Miletec.Infrastructure.Storage.Sqlite;
-using RemoteSerialization;
+using Miletec.Infrastructure;
 
 namespace Miletec.Tests.Infrastructure;
 

@@ -2,7 +2,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Accounts;
 
 namespace Miletec.Infrastructure.Accounts;

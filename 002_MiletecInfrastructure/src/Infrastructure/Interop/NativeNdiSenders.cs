@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Output;
 
 namespace Miletec.Infrastructure.Interop;

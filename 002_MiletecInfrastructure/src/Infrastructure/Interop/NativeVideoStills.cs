@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Playback;
 
 namespace Miletec.Infrastructure.Interop;

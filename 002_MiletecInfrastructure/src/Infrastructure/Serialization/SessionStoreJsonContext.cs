@@ -2,7 +2,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Miletec.Infrastructure.Accounts;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 /// <summary>
 /// Source-generated <see cref="JsonSerializerContext"/> for <see cref="DpapiSessionStore.StoredSession"/>

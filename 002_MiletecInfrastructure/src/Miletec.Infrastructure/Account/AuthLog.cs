@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Extensions.Logging;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 /// <summary>
 /// Named messages for the account-and-licensing story.

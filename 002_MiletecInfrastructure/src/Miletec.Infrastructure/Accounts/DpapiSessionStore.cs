@@ -42,7 +42,7 @@ public sealed class DpapiSessionStore : ISessionStore
 
             byte[] ciphertext = File.ReadAllBytes(sessionPath);
             byte[] plaintext = ProtectedData.Unprotect(ciphertext, entropy, DataProtectionScope.CurrentUser);
-            var stored = JsonSerializer.Deserialize<StoredSession>(plaintext, global::RemoteSerialization.SessionStoreJsonContext.Shared.Stored);
+            var stored = JsonSerializer.Deserialize<StoredSession>(plaintext, global::Miletec.Infrastructure.SessionStoreJsonContext.Shared.Stored);
             if (stored?.UserId is null || stored.UserId.Length == 0 || stored.RefreshToken is null
                 || stored.RefreshToken.Length == 0) return null;
             return new AccountSession(
@@ -56,7 +56,7 @@ public sealed class DpapiSessionStore : ISessionStore
         }
         catch (Exception exception)
         {
-            global::RemoteSerialization.AuthLog.LogStoredSignInUnreadable(log, exception);
+            global::Miletec.Infrastructure.AuthLog.LogStoredSignInUnreadable(log, exception);
             return null;
         }
     }
@@ -69,7 +69,7 @@ public sealed class DpapiSessionStore : ISessionStore
         {
             var stored = new StoredSession(session.UserId, session.Email, session.AccessToken, session
                 .RefreshToken, session.AccessExpiresUtc, session.LastVerifiedUtc, session.FurthestSeenUtc);
-            byte[] plain = JsonSerializer.SerializeToUtf8Bytes(stored, global::RemoteSerialization.SessionStoreJsonContext.Shared.Stored);
+            byte[] plain = JsonSerializer.SerializeToUtf8Bytes(stored, global::Miletec.Infrastructure.SessionStoreJsonContext.Shared.Stored);
             byte[] cipher = ProtectedData.Protect(plain, entropy, DataProtectionScope.CurrentUser);
             string temp = sessionPath + global::Localization.StringTable.TempFileSuffix();
             File.WriteAllBytes(temp, cipher);
@@ -79,7 +79,7 @@ public sealed class DpapiSessionStore : ISessionStore
         }
         catch (Exception exception)
         {
-            global::RemoteSerialization.AuthLog.LogSignInNotStored(log, exception);
+            global::Miletec.Infrastructure.AuthLog.LogSignInNotStored(log, exception);
             return false;
         }
     }
@@ -98,7 +98,7 @@ public sealed class DpapiSessionStore : ISessionStore
         }
         catch (Exception exception)
         {
-            global::RemoteSerialization.AuthLog.LogSignInNotStored(log, exception);
+            global::Miletec.Infrastructure.AuthLog.LogSignInNotStored(log, exception);
         }
 
         try
@@ -108,7 +108,7 @@ public sealed class DpapiSessionStore : ISessionStore
         }
         catch (Exception exception)
         {
-            global::RemoteSerialization.AuthLog.LogSignInNotStored(log, exception);
+            global::Miletec.Infrastructure.AuthLog.LogSignInNotStored(log, exception);
             return false;
         }
     }

@@ -2,7 +2,6 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using Api.Json;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Accounts;
 using Miletec.Core.Primitives;
 using Miletec.Core.Settings;

@@ -5,7 +5,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization.Metadata;
 using Api.Json;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Accounts;
 using Miletec.Core.Primitives;

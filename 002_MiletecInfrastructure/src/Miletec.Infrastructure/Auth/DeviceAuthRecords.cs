@@ -1,4 +1,4 @@
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 /// <summary>The password grant's body.</summary>
 internal sealed record SignInRequest(string Email, string Password);

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
-using RemoteSerialization;
+using Miletec.Infrastructure;
 
 namespace Api.Json;
 

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Bible;
 using Miletec.Core.Primitives;
 using Miletec.Core.Settings;

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Bible;
 using Miletec.Core.Primitives;
 

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Bible;
 using Miletec.Core.Primitives;
 

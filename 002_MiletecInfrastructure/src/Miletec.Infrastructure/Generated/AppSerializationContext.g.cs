@@ -10,7 +10,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Text.Json.Serialization.Metadata;
 
-namespace RemoteSerialization
+namespace Miletec.Infrastructure
 {
     [System.Text.Json.Serialization.JsonSourceGenerationOptions(PropertyNamingPolicy = System.Text.Json.Serialization.JsonKnownNamingPolicy.CamelCase, AllowTrailingCommas = false, ReadCommentHandling = System.Text.Json.JsonCommentHandling.Disallow, UnmappedMemberHandling = System.Text.Json.Serialization.JsonUnmappedMemberHandling.Disallow, DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.Never)]
     [global::System.Text.Json.Serialization.JsonSerializable(typeof(global::PartialVerseQuery))]

@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
-using RemoteSerialization;
 using Miletec.Core.Screens;
 
 namespace Miletec.Infrastructure.Interop;

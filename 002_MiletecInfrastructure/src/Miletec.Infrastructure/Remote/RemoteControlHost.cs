@@ -12,7 +12,6 @@ using Miletec.Core.Abstractions;
 using Miletec.Core.Localization;
 using Miletec.Core.Primitives;
 using Miletec.Core.Remote;
-using RemoteSerialization;
 
 namespace Miletec.Infrastructure.Remote;
 

@@ -1,5 +1,5 @@
 #nullable enable
-namespace RemoteSerialization
+namespace Miletec.Infrastructure
 {
     internal sealed partial class RemoteJsonContext : global::System.Text.Json.Serialization.JsonSerializerContext, global::System.Text.Json.Serialization.Metadata.IJsonTypeInfoResolver
     {

@@ -1,6 +1,6 @@
 using Miletec.Core.Remote;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 /// <summary>What a paired phone asks for; <see cref="Type"/> names the ask and says which fields it carries.</summary>
 /// <param name="Type">The ask: state, search, playlists, playlist, present, step, slide, books, find, verses, chapter or verse.</param>

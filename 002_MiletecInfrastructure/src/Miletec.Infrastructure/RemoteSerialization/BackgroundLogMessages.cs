@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Miletec.Core.Backgrounds;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 internal static partial class BackgroundLogMessages
 {

@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Logging;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 internal static partial class BibleLogMessages
 {

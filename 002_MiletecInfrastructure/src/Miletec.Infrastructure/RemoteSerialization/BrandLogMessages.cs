@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Miletec.Core.Settings;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 internal static partial class BrandLogMessages
 {

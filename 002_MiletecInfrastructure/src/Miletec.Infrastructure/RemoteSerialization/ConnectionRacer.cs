@@ -1,7 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 /// <summary>Connects to the first reachable address, giving IPv6 a head
 /// start before IPv4 attempts begin.</summary>

@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 /// <summary>One release, with the feed's snake_case field names.</summary>
 internal sealed record PublishedRelease(

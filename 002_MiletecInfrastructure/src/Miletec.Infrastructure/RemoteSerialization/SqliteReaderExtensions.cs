@@ -1,6 +1,6 @@
 using Microsoft.Data.Sqlite;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 internal static class SqliteReaderExtensions
 {

@@ -61,7 +61,7 @@ public sealed class TanglishTableStore : ITanglishTableStore
         Result result = await _settings.SetAsync(global::Localization.StringTable.Gy(), isDefault ? null : value, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
         if (result.IsFailure) { return result; }
         Volatile.Write(ref _cached, isDefault ? Miletec.Core.Language.TanglishTable.Default : round.Value);
-        global::RemoteSerialization.LogMessages.LogTanglishTableSaved(_logger, table.Rules.Count);
+        global::Miletec.Infrastructure.LogMessages.LogTanglishTableSaved(_logger, table.Rules.Count);
         Changed?.Invoke(this, EventArgs.Empty);
         return Result.Success();
     }
@@ -95,7 +95,7 @@ public sealed class TanglishTableStore : ITanglishTableStore
                 return result.Value;
             }
 
-            global::RemoteSerialization.LogMessages.LogTanglishTableUnreadable(_logger);
+            global::Miletec.Infrastructure.LogMessages.LogTanglishTableUnreadable(_logger);
             return Miletec.Core.Language.TanglishTable.Default;
         }
         catch (OperationCanceledException)
@@ -104,7 +104,7 @@ public sealed class TanglishTableStore : ITanglishTableStore
         }
         catch (Exception exception)
         {
-            global::RemoteSerialization.LogMessages.LogTanglishLibraryReadFailed(_logger, exception);
+            global::Miletec.Infrastructure.LogMessages.LogTanglishLibraryReadFailed(_logger, exception);
             return null;
         }
     }

@@ -78,7 +78,7 @@ public sealed class UiLanguageStore : IUiLanguageStore
                 }
                 else
                 {
-                    global::RemoteSerialization.LogMessages.LogStoredLanguageFallback(_logger,
+                    global::Miletec.Infrastructure.LogMessages.LogStoredLanguageFallback(_logger,
                         null);
                 }
             }
@@ -89,14 +89,14 @@ public sealed class UiLanguageStore : IUiLanguageStore
         }
         catch (Exception exception)
         {
-            global::RemoteSerialization.LogMessages.LogStoredLanguageFallback(_logger,
+            global::Miletec.Infrastructure.LogMessages.LogStoredLanguageFallback(_logger,
                 exception);
         }
 
         Volatile.Write(ref
             _current,
             result);
-        global::RemoteSerialization.LogMessages.LogLanguageShown(_logger, result.Code);
+        global::Miletec.Infrastructure.LogMessages.LogLanguageShown(_logger, result.Code);
         return result;
     }
 
@@ -145,7 +145,7 @@ public sealed class UiLanguageStore : IUiLanguageStore
         Volatile.Write(ref
             _chosen,
             supported);
-        global::RemoteSerialization.LogMessages.LogLanguageChosen(_logger,
+        global::Miletec.Infrastructure.LogMessages.LogLanguageChosen(_logger,
             supported.Code);
         return
             Result.Success()

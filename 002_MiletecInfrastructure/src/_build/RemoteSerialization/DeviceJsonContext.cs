@@ -1,4 +1,4 @@
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 using Miletec.Infrastructure.Interop;
 using System.Text.Json.Serialization;

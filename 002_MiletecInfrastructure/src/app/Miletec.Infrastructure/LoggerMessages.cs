@@ -1,6 +1,6 @@
 #nullable enable
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 using System;
 

@@ -3,7 +3,7 @@ using System.Net.Sockets;
 using Miletec.Core.Primitives;
 using Miletec.Core.Remote;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 /// <summary>
 /// Reads the machine's network interfaces and assigns each a <see

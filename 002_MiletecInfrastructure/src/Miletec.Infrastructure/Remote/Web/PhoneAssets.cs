@@ -5,7 +5,7 @@ using System.Linq;
 using Localization;
 using Miletec.Core.Localization;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 /// <summary>
 /// The files the phone page serves, read once from resources embedded in this

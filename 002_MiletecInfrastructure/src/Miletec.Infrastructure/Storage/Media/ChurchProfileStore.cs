@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Localization;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Backgrounds;
 using Miletec.Core.Platform;

@@ -1,6 +1,5 @@
 using System.Security;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Backgrounds;
 using Miletec.Core.MediaLibrary;

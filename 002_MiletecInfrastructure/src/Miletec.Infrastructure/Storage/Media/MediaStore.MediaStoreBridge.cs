@@ -1,6 +1,6 @@
 using Miletec.Core.Settings;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 internal static class ImageHeaderReader
 {

@@ -1,4 +1,4 @@
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 internal static class StorageHelpers
 {

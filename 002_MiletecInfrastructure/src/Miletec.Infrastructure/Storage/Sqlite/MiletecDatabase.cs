@@ -2,7 +2,6 @@ using System.Runtime.ExceptionServices;
 using Localization;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Language;
 using Miletec.Core.Primitives;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
-using RemoteSerialization;
 using global::Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 using Miletec.Core.Abstractions;

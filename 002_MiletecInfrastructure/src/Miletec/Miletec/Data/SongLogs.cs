@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Extensions.Logging;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 /// <summary>
 /// The song library's log lines. The names the wording asks for are part of the shape.

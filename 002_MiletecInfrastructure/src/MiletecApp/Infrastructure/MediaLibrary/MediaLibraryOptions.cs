@@ -1,6 +1,6 @@
 using Miletec.Core.MediaLibrary;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 /// <summary>A platform's quotas: how much of storage its media library may take.</summary>
 internal sealed record MediaQuota(long Image, long Video, long Audio)

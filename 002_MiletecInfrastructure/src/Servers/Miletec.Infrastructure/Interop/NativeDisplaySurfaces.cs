@@ -4,7 +4,6 @@ using Microsoft.Extensions.Logging;
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using RemoteSerialization;
 using Miletec.Core.Output;
 using Miletec.Core.Screens;
 

@@ -8,8 +8,6 @@ using System.Text;
 
 using Microsoft.Extensions.Logging;
 
-using RemoteSerialization;
-
 using Miletec.Core.Output;
 
 /// <summary>Per-device audio levels from the output renderer.</summary>

@@ -11,8 +11,6 @@ using System.Text.Json.Serialization;
 
 using Microsoft.Extensions.Logging;
 
-using RemoteSerialization;
-
 using Miletec.Core.Capture;
 
 /// <summary>The cameras and microphones attached to <em>this</em> computer, from the output library.</summary>

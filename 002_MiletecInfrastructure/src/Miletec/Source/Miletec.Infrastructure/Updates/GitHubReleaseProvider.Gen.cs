@@ -1,7 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-namespace RemoteSerialization
+namespace Miletec.Infrastructure
 {
     /// <summary>
     /// Source-generated System.Text.Json contract metadata for the published release record.

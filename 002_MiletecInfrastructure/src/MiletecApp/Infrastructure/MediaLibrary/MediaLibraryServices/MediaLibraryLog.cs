@@ -2,7 +2,7 @@ using Microsoft.Extensions.Logging;
 
 using Miletec.Core.MediaLibrary;
 
-namespace RemoteSerialization;
+namespace Miletec.Infrastructure;
 
 /// <summary>Log messages of the media library, EventIds 1440-1448. A refused file is informational, not a warning.</summary>
 internal static partial class MediaLibraryLog

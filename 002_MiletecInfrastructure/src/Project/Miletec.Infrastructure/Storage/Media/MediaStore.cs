@@ -2,7 +2,6 @@ using System.Buffers;
 using System.Security;
 using Localization;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Backgrounds;
 using Miletec.Core.Platform;

@@ -6,7 +6,7 @@ using System.Text.Json.Serialization.Metadata;
 using Localization;
 using Miletec.Core.Remote;
 
-namespace RemoteSerialization {
+namespace Miletec.Infrastructure {
   internal sealed partial class RemoteJsonContext:JsonSerializerContext,IJsonTypeInfoResolver {
     JsonTypeInfo<IReadOnlyList<RemoteSlide>> CreateSlideListInfo(JsonSerializerOptions options) {
       JsonTypeInfo<IReadOnlyList<RemoteSlide>> typeInfo;
