@@ -39,7 +39,7 @@ public sealed class WindowsClipboard : IClipboard
                 try
                 {
                     // The text ends at its NUL or where the clipboard's block ends, whichever comes first.
-                    var chars = (int)Math.Min((long)maxLength, (long)(GlobalSize(data) / sizeof(char)));
+                    var chars = (int)Math.Min(maxLength, (long)(GlobalSize(data) / sizeof(char)));
                     var length = 0;
                     while (length < chars && Marshal.ReadInt16(text, length * sizeof(char)) != 0)
                     {

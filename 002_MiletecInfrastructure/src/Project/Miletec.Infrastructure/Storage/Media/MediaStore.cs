@@ -58,11 +58,10 @@ public sealed class MediaStore : IMediaStore, IPosterStore
 
         string extension = Path.GetExtension(sourcePath).ToLowerInvariant();
         BackgroundKind? kind = BackgroundValidation.KindForExtension(extension);
-        if (kind is not { } recognised)
+        if (kind is not { } knownKind)
         {
             return RefuseImport(BackgroundValidation.UnsupportedFormat);
         }
-        BackgroundKind knownKind = recognised;
 
         string destination = Path.Combine(_paths.MediaDirectory, $"{Guid.NewGuid().ToString(StringTable.GetString566())}{extension}");
         string partial = StorageHelpers.WithPartialSuffix(destination);
