@@ -8,7 +8,7 @@ namespace Miletec.Infrastructure.Accounts;
 
 /// <summary>
 /// Persists the signed-in user's session to a DPAPI-CurrentUser-encrypted file so the
-/// user stays signed in across app restarts. <b>BUG-052 (T10.13 F1)</b>: Miletec had no durable
+/// user stays signed in across app restarts. Miletec had no durable
 /// session — every cold start sent the in-memory token store empty and went to <c>LoginWindow</c>.
 /// Now we restore from this file on startup and rewrite it after each sign-in.
 ///
@@ -35,11 +35,11 @@ public sealed class DpapiSessionStore
     private readonly ILogger<DpapiSessionStore> _logger;
     private readonly IEntropyProvider _entropy;
 
-    // Buffer.cs T3.0: DPAPI entropy now comes from an injected IEntropyProvider (prod:
+    // DPAPI entropy now comes from an injected IEntropyProvider (prod:
     // SettingsEntropyProvider — a per-install value persisted next to this session file) instead
     // of a hardcoded constant, so the plaintext can't be decrypted by any ordinary
     // same-Windows-user process that merely derives the same key. Migration of plaintext-only
-    // legacy sessions (the T10.13 "degrade, don't throw" policy) is documented at LoadAsync.
+    // legacy sessions (the "degrade, don't throw" policy) is documented at LoadAsync.
 
     /// <summary>Production constructor: per-user persistent DPAPI entropy from
     /// <see cref="SettingsEntropyProvider"/>.</summary>
@@ -56,7 +56,7 @@ public sealed class DpapiSessionStore
     /// <see cref="AccountService.SaveAsync"/> always writes the session file before any activity
     /// could call <see cref="ProtectedData"/> Protect/Unprotect on this provider's first use, so
     /// the directory is guaranteed to exist by then. Tests MAY instead inject a fixed stub (see
-    /// the T3.0 migration/tamper tests); that no longer reproduces the pre-T3.0 hardcoded bytes,
+    /// the migration/tamper tests); that no longer reproduces the old hardcoded bytes,
     /// so those tests write a legacy file directly rather than relying on the old constant.</param>
     public DpapiSessionStore(string filePath, ILogger<DpapiSessionStore> logger, IEntropyProvider entropy)
     {
@@ -69,16 +69,15 @@ public sealed class DpapiSessionStore
     /// Loads the persisted session, or returns <c>null</c> if there is none / it can't be read.
     /// The result's <c>FurthestSeenUtc</c> lets the caller's epoch gate decide if it's still valid.
     ///
-    /// <para><b>Async.</b> <c>task-buffer-apps.md</c> lists
-    /// <c>DpapiSessionStore.LoadSessionAsync</c> as DESIGNED. T3.0 delivers it the only way
-    /// <c>IAccountService</c> (a frozen contract, M4) allows: now that the DPAPI entropy itself
+    /// <para><b>Async.</b> Asynchronous the only way
+    /// <c>IAccountService</c> (a frozen contract) allows: now that the DPAPI entropy itself
     /// reads a file (<see cref="SettingsEntropyProvider"/>), this method's synchronous <c>File.*</c>
     /// IO genuinely belongs on a thread-pool thread (the <c>BridgeHostedService.LoopAsync</c>
     /// pattern), which <see cref="AccountService.InitializeAsync"/> already awaits. Same
     /// never-throws tier-1 contract as before, just non-blocking.</para>
     ///
-    /// <para><b>Migration note (Buffer.cs T3.0 — approved policy: SILENT DEGRADE, no auto-upgrade).</b>
-    /// Sessions written by builds before T3.0 were encrypted with a now-retired hardcoded entropy
+    /// <para><b>Migration note (approved policy: SILENT DEGRADE, no auto-upgrade).</b>
+    /// Sessions written by earlier builds were encrypted with a now-retired hardcoded entropy
     /// constant. On the first launch after upgrade, those legacy blobs fail
     /// <see cref="System.Security.Cryptography.CryptographicException"/> inside
     /// <see cref="ProtectedData.Unprotect"/> and this method returns <c>null</c> — exactly like a
@@ -86,9 +85,9 @@ public sealed class DpapiSessionStore
     /// treats that as "fresh sign-in needed" and routes the user to the login window; the first
     /// successful sign-in rewrites the file under the provider's persisted (per-install,
     /// unreadable-by-plaintext) entropy. Consequence: existing Miletec installs get exactly ONE
-    /// forced re-login at upgrade time — no live install has a real premium session yet (T10.13/F1
+    /// forced re-login at upgrade time — no live install has a real premium session yet (the
     /// restore UX unproven), so this is the lowest-blast-radius choice. <c>DPAPISessionStoreTests</c>
-    /// emits the legacy (pre-T3.0) byte format inline to verify this degrade path and the
+    /// emits the legacy byte format inline to verify this degrade path and the
     /// new-entropy round-trip even under a different injected provider stub.</para>
     /// </summary>
     public async Task<StoredSession?> LoadAsync()
@@ -155,10 +154,10 @@ public sealed class DpapiSessionStore
     }
 
     /// <summary>
-    /// M2 remediation (2026-07-08): best-effort zeroize of <see cref="_filePath"/>'s contents
+    /// Best-effort zeroize of <see cref="_filePath"/>'s contents
     /// before delete — defence-in-depth so the token pair can't be recovered from the
     /// file's disk blocks by a local Administrator (a threat class DPAPI
-    /// <c>DataProtectionScope.CurrentUser</c> deliberately excludes; documented P2 residual). The
+    /// <c>DataProtectionScope.CurrentUser</c> deliberately excludes; a documented residual). The
     /// target is ALREADY a DPAPI ciphertext blob this class wrote (see
     /// <see cref="SaveAsync"/>), so this type's own constraint (eat every exception, never
     /// throw) applies, and the charter's own note stands: "NTFS can retain old blocks — can't
@@ -178,7 +177,7 @@ public sealed class DpapiSessionStore
         catch
         {
             // Best-effort per class contract — a locked/ACL-restricted file just leaves the
-            // success path at its pre-M2 state, which already requires Windows-user access.
+            // success path at its earlier state, which already requires Windows-user access.
         }
     }
 
@@ -192,10 +191,10 @@ public sealed class DpapiSessionStore
         {
             if (File.Exists(_filePath))
             {
-                // M2 remediation (2026-07-08): zeroize the file's bytes BEFORE delete so the
+                // Zeroize the file's bytes BEFORE delete so the
                 // token pair doesn't remain recoverable from NTFS's retained disk blocks.
                 // Best-effort and
-                // silent-resilient — see TryZeroizeFile. This is the AC-required "explicit clear
+                // silent-resilient — see TryZeroizeFile. This is the "explicit clear
                 // path (sign-out)" — Dispose-time blanking was deliberately NOT added (SignOut is
                 // the app's explicit session-ending action; quit/crash don't clear a legitimately
                 // remembered session).
@@ -209,7 +208,7 @@ public sealed class DpapiSessionStore
         }
     }
 
-    /// <param name="FurthestSeenUtc">T10.13 F1: watermark of the furthest-seen point; the epoch gate compares
+    /// <param name="FurthestSeenUtc">Watermark of the furthest-seen point; the epoch gate compares
     /// <c>FurthestSeenUtc &lt; minEpochUtc</c> to reject a captured old token replayed past a
     /// remote revoke. Defaults to <c>DateTimeOffset.MinValue</c> (back-compat for an older session
     /// file missing the field — i.e. "never seen before").</param>
