@@ -103,7 +103,7 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
             source.Position = 0;
             if (!await StorageHelpers.CopyToFileAsync(source, destination, size, progress, cancellationToken).ConfigureAwait(false))
             {
-                SweepPartial(partial);
+                DeleteFile(partial);
                 return Refuse(MediaLibraryRules.ImportFailed);
             }
 
@@ -113,15 +113,15 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
         }
         catch (OperationCanceledException)
         {
-            SweepPartial(partial);
-            SweepPartial(destination);
+            DeleteFile(partial);
+            DeleteFile(destination);
             throw;
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException
             or NotSupportedException or ArgumentException or SecurityException)
         {
-            SweepPartial(partial);
-            SweepPartial(destination);
+            DeleteFile(partial);
+            DeleteFile(destination);
             MediaLibraryLog.LogCopyFailed(_logger, ex);
             return Result<StoredLibraryFile>.Failure(MediaLibraryRules.ImportFailed);
         }
@@ -149,14 +149,14 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
         string? path = ResolvePath(fileName);
         if (path is not null)
         {
-            SweepPartial(path);
+            DeleteFile(path);
         }
 
         // A video's poster follows it out, so an orphan never accumulates.
         string? poster = ResolvePath(MediaNames.PosterFor(fileName));
         if (poster is not null)
         {
-            SweepPartial(poster);
+            DeleteFile(poster);
         }
         return Task.CompletedTask;
     }
@@ -211,7 +211,7 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
         {
             foreach (string orphan in StorageHelpers.EnumeratePartialFiles(_paths.MediaLibraryDirectory))
             {
-                SweepPartial(orphan);
+                DeleteFile(orphan);
             }
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
@@ -220,7 +220,7 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
         }
     }
 
-    private void SweepPartial(string path)
+    private void DeleteFile(string path)
     {
         Exception? failure = MediaSafety.TryDelete(_paths.MediaLibraryDirectory, path);
         if (failure is not null)

@@ -114,7 +114,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
             source.Position = 0;
             if (!await StorageHelpers.CopyToFileAsync(source, destination, size, progress, cancellationToken).ConfigureAwait(false))
             {
-                SweepPartial(partial);
+                DeleteFile(partial);
                 return RefuseImport(BackgroundValidation.ImportFailed);
             }
 
@@ -128,16 +128,16 @@ public sealed class MediaStore : IMediaStore, IPosterStore
         }
         catch (OperationCanceledException)
         {
-            SweepPartial(partial);
-            SweepPartial(destination);
+            DeleteFile(partial);
+            DeleteFile(destination);
             throw;
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException
             or NotSupportedException or ArgumentException or SecurityException)
         {
             // Filesystem faults only — never a program defect.
-            SweepPartial(partial);
-            SweepPartial(destination);
+            DeleteFile(partial);
+            DeleteFile(destination);
             BackgroundLogMessages.LogImportFailed(_logger, ex);
             return Result<StoredMedia>.Failure(BackgroundValidation.ImportFailed);
         }
@@ -163,7 +163,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
         string? path = ResolvePath(fileName);
         if (path is not null)
         {
-            SweepPartial(path);
+            DeleteFile(path);
         }
         if (!string.IsNullOrWhiteSpace(fileName))
         {
@@ -171,7 +171,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
             string? poster = ResolvePath(MediaNames.PosterFor(fileName));
             if (poster is not null)
             {
-                SweepPartial(poster);
+                DeleteFile(poster);
             }
         }
         return Task.CompletedTask;
@@ -231,7 +231,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
         {
             foreach (string orphan in StorageHelpers.EnumeratePartialFiles(_paths.MediaDirectory))
             {
-                SweepPartial(orphan);
+                DeleteFile(orphan);
             }
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
@@ -240,7 +240,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
         }
     }
 
-    private void SweepPartial(string path)
+    private void DeleteFile(string path)
     {
         Exception? failure = MediaSafety.TryDelete(_paths.MediaDirectory, path);
         if (failure is not null)
