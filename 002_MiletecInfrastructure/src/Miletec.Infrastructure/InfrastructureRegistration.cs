@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Accounts;
 using Miletec.Core.Backgrounds;
@@ -60,7 +59,7 @@ public static class InfrastructureRegistration
         var loggerFactory = MiletecLoggerFactory.Create(paths, Serilog.Events.LogEventLevel.Information);
         if (!DllSearchPath.TryNarrow())
         {
-            LogMessages2.DllSearchNarrowingRefused(loggerFactory.CreateLogger(typeof(DllSearchPath)));
+            InteropLogMessages.DllSearchNarrowingRefused(loggerFactory.CreateLogger(typeof(DllSearchPath)));
         }
 
         services.TryAddSingleton<IAppPaths>(paths);

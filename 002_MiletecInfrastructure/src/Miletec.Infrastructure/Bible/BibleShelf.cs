@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Bible;
 using Miletec.Core.Primitives;
 using Miletec.Core.Settings;
@@ -105,8 +104,8 @@ public sealed class BibleShelf : IBibleShelf, IDisposable
     {
         try
         {
-            var chosenCode = await settings.ListAsync(cancellationToken).ConfigureAwait(false);
-            if (!chosenCode.TryGetValue(SettingsKeys.BibleTranslation, out var code))
+            var values = await settings.ListAsync(cancellationToken).ConfigureAwait(false);
+            if (!values.TryGetValue(SettingsKeys.BibleTranslation, out var code))
             {
                 return libraries[0];
             }

@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
-using RemoteSerialization;
 using Miletec.Core.Screens;
 
 namespace Miletec.Infrastructure.Interop;
@@ -51,7 +50,7 @@ public sealed class DisplayCatalog : IDisplayCatalog, IDisposable
                 rc = GetDisplayConfigBufferSizes(OnlyActivePaths, out var pathCount, out var modeCount);
                 if (rc != Success)
                 {
-                    LogMessages2.ReadArrangementFailed(logger, rc);
+                    InteropLogMessages.ReadArrangementFailed(logger, rc);
                     return [];
                 }
 
@@ -65,7 +64,7 @@ public sealed class DisplayCatalog : IDisplayCatalog, IDisposable
 
             if (rc != Success)
             {
-                LogMessages2.ReadArrangementFailed(logger, rc);
+                InteropLogMessages.ReadArrangementFailed(logger, rc);
                 return [];
             }
 
@@ -109,7 +108,7 @@ public sealed class DisplayCatalog : IDisplayCatalog, IDisposable
         }
         catch (Exception exception)
         {
-            LogMessages2.ArrangementUnreadable(logger, exception);
+            InteropLogMessages.ArrangementUnreadable(logger, exception);
             return [];
         }
     }

@@ -11,8 +11,6 @@ using System.Text.Json.Serialization;
 
 using Microsoft.Extensions.Logging;
 
-using RemoteSerialization;
-
 using Miletec.Core.Capture;
 
 /// <summary>The cameras and microphones attached to <em>this</em> computer, from the output library.</summary>
@@ -36,7 +34,7 @@ public sealed class NativeCaptureDevices : ICaptureDevices
         }
         catch (Exception fault)
         {
-            LogMessages2.CaptureListFailed(this.logger, fault);
+            InteropLogMessages.CaptureListFailed(this.logger, fault);
             return Array.Empty<CaptureDevice>();
         }
 
@@ -55,19 +53,19 @@ public sealed class NativeCaptureDevices : ICaptureDevices
                 // An endpoint with no id cannot be handed to the output model later, so it is
                 // not offered: a card the player would then refuse would be a dead end on
                 // screen.
-                var id = CameraValidation.Clean(device.Id2);
+                var id = CameraValidation.Clean(device.Id);
                 if (id.Length == 0) continue;
 
                 var name = CameraValidation.CleanName(device.Name);
                 devices.Add(new CaptureDevice(id, name.Length == 0 ? id : name, kind));
             }
 
-            LogMessages2.CaptureDevicesAttached(this.logger, kind, devices.Count);
+            InteropLogMessages.CaptureDevicesAttached(this.logger, kind, devices.Count);
             return devices;
         }
         catch (JsonException fault)
         {
-            LogMessages2.CaptureListFailed(this.logger, fault);
+            InteropLogMessages.CaptureListFailed(this.logger, fault);
             return Array.Empty<CaptureDevice>();
         }
     }
@@ -91,7 +89,7 @@ public sealed class NativeCaptureDevices : ICaptureDevices
         }
         catch (Exception fault)
         {
-            LogMessages2.CaptureListFailed(this.logger, fault);
+            InteropLogMessages.CaptureListFailed(this.logger, fault);
             return null;
         }
     }
@@ -111,6 +109,6 @@ public sealed class NativeCaptureDevices : ICaptureDevices
 
     // One endpoint as the output library reports it: an id and a name.
     internal sealed record CaptureDeviceRecord(
-        [property: JsonPropertyName("id")] string Id2,
+        [property: JsonPropertyName("id")] string Id,
         [property: JsonPropertyName("name")] string Name);
 }

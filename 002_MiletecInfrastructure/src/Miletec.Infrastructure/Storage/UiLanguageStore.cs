@@ -58,27 +58,27 @@ public sealed class UiLanguageStore : IUiLanguageStore
                 .English;
         try
         {
-            IReadOnlyDictionary<string, string> projection =
+            IReadOnlyDictionary<string, string> values =
                 await _settings.ListAsync(
                     cancellationToken)
                     .ConfigureAwait(
                         continueOnCapturedContext: false);
             if (
-                projection.TryGetValue(
+                values.TryGetValue(
                     global::Localization.StringTable.Gz(),
-                    out string? projection2))
+                    out string? stored))
             {
                 Miletec.Core.Localization.UiLanguage?
                     found =
                     Miletec.Core.Localization.UiLanguage
-                        .Find(projection2);
+                        .Find(stored);
                 if (found is not null)
                 {
                     result = found;
                 }
                 else
                 {
-                    global::RemoteSerialization.LogMessages.LogStoredLanguageFallback(_logger,
+                    global::Miletec.Infrastructure.LogMessages.LogStoredLanguageFallback(_logger,
                         null);
                 }
             }
@@ -89,14 +89,14 @@ public sealed class UiLanguageStore : IUiLanguageStore
         }
         catch (Exception exception)
         {
-            global::RemoteSerialization.LogMessages.LogStoredLanguageFallback(_logger,
+            global::Miletec.Infrastructure.LogMessages.LogStoredLanguageFallback(_logger,
                 exception);
         }
 
         Volatile.Write(ref
             _current,
             result);
-        global::RemoteSerialization.LogMessages.LogLanguageShown(_logger, result.Code);
+        global::Miletec.Infrastructure.LogMessages.LogLanguageShown(_logger, result.Code);
         return result;
     }
 
@@ -145,7 +145,7 @@ public sealed class UiLanguageStore : IUiLanguageStore
         Volatile.Write(ref
             _chosen,
             supported);
-        global::RemoteSerialization.LogMessages.LogLanguageChosen(_logger,
+        global::Miletec.Infrastructure.LogMessages.LogLanguageChosen(_logger,
             supported.Code);
         return
             Result.Success()

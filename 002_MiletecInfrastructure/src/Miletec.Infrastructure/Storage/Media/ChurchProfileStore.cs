@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Localization;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Backgrounds;
 using Miletec.Core.Platform;
@@ -182,7 +181,7 @@ public sealed class ChurchProfileStore : IChurchProfileStore
             return Result.Failure(ChurchValidation.ImageEmpty);
         }
 
-        if (length > 5242880L)
+        if (length > ChurchValidation.MaxImageBytes)
         {
             return Result.Failure(ChurchValidation.ImageTooLarge);
         }
@@ -205,7 +204,7 @@ public sealed class ChurchProfileStore : IChurchProfileStore
             return Result.Failure(ChurchValidation.ImageContentMismatch);
         }
 
-        if (ImageHeader.IsTooLarge(width, height, 8192, 40000000L))
+        if (ImageHeader.IsTooLarge(width, height, ChurchValidation.MaxImageSide, ChurchValidation.MaxImagePixels))
         {
             return Result.Failure(ChurchValidation.ImageTooManyPixels);
         }
@@ -290,16 +289,16 @@ public sealed class ChurchProfileStore : IChurchProfileStore
         }
 
         var files = MediaSafety.TryDelete(directory);
-        if (files.Item1 + files.Item2 > 0)
+        if (files.Deleted + files.Kept > 0)
         {
-            BackgroundLogMessages.LogPendingDeletesKept(logger, files.Item1, files.Item2);
+            BackgroundLogMessages.LogPendingDeletesKept(logger, files.Deleted, files.Kept);
         }
 
         try
         {
-            foreach (var resized in StorageHelpers.EnumerateMediaFiles(directory))
+            foreach (var partial in StorageHelpers.EnumeratePartialFiles(directory))
             {
-                Discard(Path.GetFileName(resized));
+                Discard(Path.GetFileName(partial));
             }
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)

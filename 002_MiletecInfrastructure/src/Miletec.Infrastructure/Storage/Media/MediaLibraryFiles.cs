@@ -1,6 +1,5 @@
 using System.Security;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Backgrounds;
 using Miletec.Core.MediaLibrary;
@@ -104,7 +103,7 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
             source.Position = 0;
             if (!await StorageHelpers.CopyToFileAsync(source, destination, size, progress, cancellationToken).ConfigureAwait(false))
             {
-                SweepPartial(partial);
+                DeleteFile(partial);
                 return Refuse(MediaLibraryRules.ImportFailed);
             }
 
@@ -114,15 +113,15 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
         }
         catch (OperationCanceledException)
         {
-            SweepPartial(partial);
-            SweepPartial(destination);
+            DeleteFile(partial);
+            DeleteFile(destination);
             throw;
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException
             or NotSupportedException or ArgumentException or SecurityException)
         {
-            SweepPartial(partial);
-            SweepPartial(destination);
+            DeleteFile(partial);
+            DeleteFile(destination);
             MediaLibraryLog.LogCopyFailed(_logger, ex);
             return Result<StoredLibraryFile>.Failure(MediaLibraryRules.ImportFailed);
         }
@@ -150,14 +149,14 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
         string? path = ResolvePath(fileName);
         if (path is not null)
         {
-            SweepPartial(path);
+            DeleteFile(path);
         }
 
         // A video's poster follows it out, so an orphan never accumulates.
         string? poster = ResolvePath(MediaNames.PosterFor(fileName));
         if (poster is not null)
         {
-            SweepPartial(poster);
+            DeleteFile(poster);
         }
         return Task.CompletedTask;
     }
@@ -202,17 +201,17 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
     /// <summary>Clears what an interrupted import or a deferred delete left behind. Called from the constructor.</summary>
     private void SweepPartial()
     {
-        (int Partial, int Unfinished) count = MediaSafety.TryDelete(_paths.MediaLibraryDirectory);
-        if (count.Partial + count.Unfinished > 0)
+        (int Deleted, int Kept) count = MediaSafety.TryDelete(_paths.MediaLibraryDirectory);
+        if (count.Deleted + count.Kept > 0)
         {
-            BackgroundLogMessages.LogPendingDeletesKept(_logger, count.Partial, count.Unfinished);
+            BackgroundLogMessages.LogPendingDeletesKept(_logger, count.Deleted, count.Kept);
         }
 
         try
         {
-            foreach (string orphan in StorageHelpers.EnumerateMediaFiles(_paths.MediaLibraryDirectory))
+            foreach (string orphan in StorageHelpers.EnumeratePartialFiles(_paths.MediaLibraryDirectory))
             {
-                SweepPartial(orphan);
+                DeleteFile(orphan);
             }
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
@@ -221,7 +220,7 @@ public sealed class MediaLibraryFiles : IMediaLibraryFiles, IPosterStore
         }
     }
 
-    private void SweepPartial(string path)
+    private void DeleteFile(string path)
     {
         Exception? failure = MediaSafety.TryDelete(_paths.MediaLibraryDirectory, path);
         if (failure is not null)

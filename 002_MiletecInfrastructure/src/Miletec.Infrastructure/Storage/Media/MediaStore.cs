@@ -2,7 +2,6 @@ using System.Buffers;
 using System.Security;
 using Localization;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Backgrounds;
 using Miletec.Core.Platform;
@@ -59,11 +58,10 @@ public sealed class MediaStore : IMediaStore, IPosterStore
 
         string extension = Path.GetExtension(sourcePath).ToLowerInvariant();
         BackgroundKind? kind = BackgroundValidation.KindForExtension(extension);
-        if (kind is not { } recognised)
+        if (kind is not { } knownKind)
         {
             return RefuseImport(BackgroundValidation.UnsupportedFormat);
         }
-        BackgroundKind knownKind = recognised;
 
         string destination = Path.Combine(_paths.MediaDirectory, $"{Guid.NewGuid().ToString(StringTable.GetString566())}{extension}");
         string partial = StorageHelpers.WithPartialSuffix(destination);
@@ -116,7 +114,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
             source.Position = 0;
             if (!await StorageHelpers.CopyToFileAsync(source, destination, size, progress, cancellationToken).ConfigureAwait(false))
             {
-                SweepPartial(partial);
+                DeleteFile(partial);
                 return RefuseImport(BackgroundValidation.ImportFailed);
             }
 
@@ -130,16 +128,16 @@ public sealed class MediaStore : IMediaStore, IPosterStore
         }
         catch (OperationCanceledException)
         {
-            SweepPartial(partial);
-            SweepPartial(destination);
+            DeleteFile(partial);
+            DeleteFile(destination);
             throw;
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException
             or NotSupportedException or ArgumentException or SecurityException)
         {
             // Filesystem faults only — never a program defect.
-            SweepPartial(partial);
-            SweepPartial(destination);
+            DeleteFile(partial);
+            DeleteFile(destination);
             BackgroundLogMessages.LogImportFailed(_logger, ex);
             return Result<StoredMedia>.Failure(BackgroundValidation.ImportFailed);
         }
@@ -165,7 +163,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
         string? path = ResolvePath(fileName);
         if (path is not null)
         {
-            SweepPartial(path);
+            DeleteFile(path);
         }
         if (!string.IsNullOrWhiteSpace(fileName))
         {
@@ -173,7 +171,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
             string? poster = ResolvePath(MediaNames.PosterFor(fileName));
             if (poster is not null)
             {
-                SweepPartial(poster);
+                DeleteFile(poster);
             }
         }
         return Task.CompletedTask;
@@ -223,17 +221,17 @@ public sealed class MediaStore : IMediaStore, IPosterStore
     /// </summary>
     private void SweepPartial()
     {
-        (int Partial, int Unfinished) count = MediaSafety.TryDelete(_paths.MediaDirectory);
-        if (count.Partial + count.Unfinished > 0)
+        (int Deleted, int Kept) count = MediaSafety.TryDelete(_paths.MediaDirectory);
+        if (count.Deleted + count.Kept > 0)
         {
-            BackgroundLogMessages.LogPendingDeletesKept(_logger, count.Partial, count.Unfinished);
+            BackgroundLogMessages.LogPendingDeletesKept(_logger, count.Deleted, count.Kept);
         }
 
         try
         {
-            foreach (string orphan in StorageHelpers.EnumerateMediaFiles(_paths.MediaDirectory))
+            foreach (string orphan in StorageHelpers.EnumeratePartialFiles(_paths.MediaDirectory))
             {
-                SweepPartial(orphan);
+                DeleteFile(orphan);
             }
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
@@ -242,7 +240,7 @@ public sealed class MediaStore : IMediaStore, IPosterStore
         }
     }
 
-    private void SweepPartial(string path)
+    private void DeleteFile(string path)
     {
         Exception? failure = MediaSafety.TryDelete(_paths.MediaDirectory, path);
         if (failure is not null)

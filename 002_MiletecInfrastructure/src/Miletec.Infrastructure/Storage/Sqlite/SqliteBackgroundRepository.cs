@@ -1,7 +1,6 @@
 using Localization;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Backgrounds;
 using Miletec.Core.Primitives;
@@ -98,7 +97,7 @@ public sealed class SqliteBackgroundRepository : IBackgroundRepository
 
             return Result<long>.Success(categoryId);
         }
-        catch (SqliteException exception) when (exception.SqliteErrorCode == 19)
+        catch (SqliteException exception) when (exception.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT)
         {
             return Result<long>.Failure(BackgroundValidation.NameTaken);
         }
@@ -133,7 +132,7 @@ public sealed class SqliteBackgroundRepository : IBackgroundRepository
 
             return rows == 0 ? Result.Failure(BackgroundValidation.CategoryMissing) : Result.Success();
         }
-        catch (SqliteException exception) when (exception.SqliteErrorCode == 19)
+        catch (SqliteException exception) when (exception.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT)
         {
             return Result.Failure(BackgroundValidation.NameTaken);
         }
@@ -225,7 +224,7 @@ public sealed class SqliteBackgroundRepository : IBackgroundRepository
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(fileName);
 
-        if (sizeBytes <= 0 || sizeBytes > 1073741824L)
+        if (sizeBytes <= 0 || sizeBytes > BackgroundValidation.MaxFileBytes)
         {
             return Result<long>.Failure(BackgroundValidation.FileTooLarge);
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
-using RemoteSerialization;
 using global::Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 using Miletec.Core.Abstractions;
@@ -141,7 +140,7 @@ public sealed class SqliteMediaLibrary : IMediaLibrary
             command.CommandText = InsertCategorySql;
             command.Parameters.Add("@name", SqliteType.Text).Value = cleaned.Value!;
             command.Parameters.Add("@timestamp", SqliteType.Text).Value = NowText();
-            command.Parameters.Add("@maxCategories", SqliteType.Integer).Value = 200;
+            command.Parameters.Add("@maxCategories", SqliteType.Integer).Value = MediaLibraryRules.MaxCategories;
             int inserted = await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
             if (inserted == 0)
             {
@@ -280,7 +279,7 @@ public sealed class SqliteMediaLibrary : IMediaLibrary
             command.Parameters.Add("@fileName", SqliteType.Text).Value = file.FileName;
             command.Parameters.Add("@sizeBytes", SqliteType.Integer).Value = file.SizeBytes;
             command.Parameters.Add("@timestamp", SqliteType.Text).Value = NowText();
-            command.Parameters.Add("@maxItems", SqliteType.Integer).Value = 5000;
+            command.Parameters.Add("@maxItems", SqliteType.Integer).Value = MediaLibraryRules.MaxItemsPerCategory;
             int inserted = await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
             if (inserted == 0)
             {

@@ -2,7 +2,6 @@ using System.Data.Common;
 using System.Globalization;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
-using RemoteSerialization;
 using Miletec.Core.Abstractions;
 using Miletec.Core.Backgrounds;
 using Miletec.Core.Primitives;
@@ -178,7 +177,7 @@ public sealed class SqliteScreenWidgetRepository : IScreenWidgetRepository
             LogMessages.LogWidgetPlaced(_logger, id, screenId);
             return Result<long>.Success(id);
         }
-        catch (SqliteException ex) when (ex.SqliteErrorCode == 19)
+        catch (SqliteException ex) when (ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT)
         {
             return Result<long>.Failure(AlreadyPlaced);
         }
