@@ -11,7 +11,7 @@ public sealed class TokenBucket
     private long? lastRefill;
 
     /// <summary>
-    /// Creates a bucket holding <paramref name="capacity"/> tokens, refilling fully every <paramref name="interval"/>.
+    /// Creates a bucket holding <paramref name="capacity"/> tokens, gaining one back every <paramref name="interval"/>.
     /// </summary>
     public TokenBucket(int capacity, TimeSpan interval)
     {
