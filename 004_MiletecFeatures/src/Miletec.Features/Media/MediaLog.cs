@@ -2,7 +2,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Miletec.Features.Media;
 
-/// <summary>Diagnostic log calls for the media features (spec §30).</summary>
+/// <summary>Diagnostic log calls for the media features.</summary>
 internal static partial class MediaLog
 {
     [LoggerMessage(EventId = 2900, Level = LogLevel.Warning,

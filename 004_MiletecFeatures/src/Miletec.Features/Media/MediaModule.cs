@@ -11,7 +11,7 @@ using Miletec.Features.Shared.Localization;
 namespace Miletec.Features.Media;
 
 /// <summary>
-/// Media management (spec §21): the categories tree and the search field on one
+/// Media management: the categories tree and the search field on one
 /// side, the library of the selected category — or of a search — on the other.
 /// Posters come from the library's own files and from video still frames.
 /// </summary>

@@ -9,20 +9,20 @@ using Miletec.Features.Shared.Output;
 namespace Miletec.Features.Media;
 
 /// <summary>
-/// The Media page (spec §21): a categories tree and a library beside it, with the
-/// output panel (spec §12) underneath. Opening it loads the categories; choosing
+/// The Media page: a categories tree and a library beside it, with the
+/// output panel underneath. Opening it loads the categories; choosing
 /// one lists its assets.
 /// </summary>
 public sealed partial class MediaViewModel : ObservableObject, IDisposable
 {
-    /// <summary>How long the search waits for a pause in typing (spec §21).</summary>
+    /// <summary>How long the search waits for a pause in typing.</summary>
     private static readonly TimeSpan SearchPause = TimeSpan.FromMilliseconds(250);
 
     private readonly ILogger<MediaViewModel> _logger;
     private CancellationTokenSource? _typing;
     private bool _opened;
 
-    /// <summary>The pattern the library list filters by on name and category (spec §21).</summary>
+    /// <summary>The pattern the library list filters by on name and category.</summary>
     [ObservableProperty]
     private string _searchText = string.Empty;
 
@@ -52,7 +52,7 @@ public sealed partial class MediaViewModel : ObservableObject, IDisposable
     /// <summary>The library of the selected category, or of the search.</summary>
     public MediaLibraryViewModel Library { get; }
 
-    /// <summary>The panel of longer operations and their results (spec §12).</summary>
+    /// <summary>The panel of longer operations and their results.</summary>
     public OutputPanelViewModel Output { get; }
 
     /// <summary>Loads the categories when the page opens and shows the first one.</summary>
@@ -85,7 +85,7 @@ public sealed partial class MediaViewModel : ObservableObject, IDisposable
         Library.Dispose();
     }
 
-    /// <summary>The clear button beside the search field (spec §21).</summary>
+    /// <summary>The clear button beside the search field.</summary>
     [RelayCommand]
     private void ClearSearch() => SearchText = string.Empty;
 

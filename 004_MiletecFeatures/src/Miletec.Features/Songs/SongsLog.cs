@@ -3,8 +3,8 @@ using Microsoft.Extensions.Logging;
 namespace Miletec.Features.Songs;
 
 /// <summary>
-/// Structured log events of the songs feature (docs/foundations/logging.md) — logs only,
-/// never the UI (foundations §8.2). Song contents are user data, never logged (§8.1) —
+/// Structured log events of the songs feature — logs only,
+/// never the UI. Song contents are user data, never logged —
 /// events log ids and counts alone.
 /// </summary>
 internal static partial class SongsLog

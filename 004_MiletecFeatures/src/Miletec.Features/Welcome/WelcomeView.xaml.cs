@@ -17,7 +17,7 @@ public partial class WelcomeView : UserControl
     /// <summary>
     /// Builds the view.
     ///
-    /// It raises nothing in its constructor (standards/security.md §3):
+    /// It raises nothing in its constructor:
     /// the work begins when the host shows the view.
     /// </summary>
     public WelcomeView() => InitializeComponent();

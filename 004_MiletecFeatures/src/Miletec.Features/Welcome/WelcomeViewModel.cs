@@ -92,7 +92,7 @@ public sealed partial class WelcomeViewModel : ObservableObject, IDisposable
     /// <summary>
     /// Builds the page.
     ///
-    /// It raises nothing in its constructor (standards/security.md §3): the
+    /// It raises nothing in its constructor: the
     /// clock's first reading is taken here because that costs nothing beside
     /// its sibling, and the name's is not — it begins when the page is shown.
     /// </summary>

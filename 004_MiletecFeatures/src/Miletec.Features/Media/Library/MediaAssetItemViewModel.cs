@@ -8,7 +8,7 @@ namespace Miletec.Features.Media.Library;
 /// <summary>One asset of the library, with its poster.</summary>
 public sealed partial class MediaAssetItemViewModel : ObservableObject
 {
-    /// <summary>The poster — the image's thumbnail or the video's first frame (spec §21.2).</summary>
+    /// <summary>The poster — the image's thumbnail or the video's first frame.</summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasPoster))]
     private ImageSource? _poster;
@@ -23,7 +23,7 @@ public sealed partial class MediaAssetItemViewModel : ObservableObject
     /// <summary>The catalog row.</summary>
     public MediaAsset Asset { get; }
 
-    /// <summary>The resolved file path, or <see langword="null"/> when it is missing (spec §21.4).</summary>
+    /// <summary>The resolved file path, or <see langword="null"/> when it is missing.</summary>
     public string? StoredPath { get; }
 
     /// <summary>The row id.</summary>
