@@ -133,13 +133,13 @@ public sealed class DpapiSessionStore
             // SessionStoreJsonContext.
             var json = JsonSerializer.Serialize(session, SessionStoreJsonContext.Default.Stored);
             var plainBytes = Encoding.UTF8.GetBytes(json);
+            var directory = Path.GetDirectoryName(_filePath);
+            if (!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
+
             var encryptedBytes = ProtectedData.Protect(
                 plainBytes,
                 _entropy.GetEntropyBytes(),
                 DataProtectionScope.CurrentUser);
-
-            var directory = Path.GetDirectoryName(_filePath);
-            if (!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
 
             await File.WriteAllBytesAsync(tmp, encryptedBytes).ConfigureAwait(false);
             // File.Move overwrite: true replaces the destination atomically.
